@@ -7,7 +7,6 @@ using DeepNestLib;
 using GrxCAD.ApplicationServices;
 using GrxCAD.EditorInput;
 using GrxCAD.Runtime;
-using MyPlugin;
 using Utils;
 
 namespace NestingApp

@@ -330,10 +330,10 @@ namespace NestingApp
         {
             string nameMenu1 = "gstarGSNesting.cuix";
             string nameMenu2 = "gstarGSNesting pol.cuix";
-            var exportPath = MyPlugin.Config2.ppp;
-            if (!System.IO.Directory.Exists(MyPlugin.Config2.ppp))
+            var exportPath = MyPlugin.Config2.appDataFolder;
+            if (!System.IO.Directory.Exists(MyPlugin.Config2.appDataFolder))
             {
-                System.IO.Directory.CreateDirectory(MyPlugin.Config2.ppp);
+                System.IO.Directory.CreateDirectory(MyPlugin.Config2.appDataFolder);
             }
             string pathIn = Path.Combine(exportPath, nameMenu1);
             string path2 = Path.Combine(exportPath, nameMenu2);
@@ -372,11 +372,11 @@ namespace NestingApp
             // first.
             if (MyPlugin.Config2.ilang == "pl-PL")
             {
-                ggget = Path.Combine(MyPlugin.Config2.ppp, nameMenu2);
+                ggget = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu2);
             }
             else
             {
-                ggget = Path.Combine(MyPlugin.Config2.ppp, nameMenu1);
+                ggget = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu1);
             }
             string path = ggget;
             // The menu path is inside an AutoLISP string, so each backslash is doubled; the saved

@@ -518,7 +518,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
@@ -605,7 +605,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
@@ -647,7 +647,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
@@ -703,7 +703,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
@@ -767,7 +767,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
@@ -827,7 +827,7 @@ namespace NestingApp
             }
             catch (System.Exception ES)
             {
-                System.Windows.MessageBox.Show(ES.ToString());
+                MessageBox.Show(ES.ToString());
             }
         }
 
