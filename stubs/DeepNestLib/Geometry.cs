@@ -31,10 +31,7 @@ namespace DeepNestLib
 
         public void AddPoint(SvgPoint p)
         {
-            var pts = Points ?? new SvgPoint[0];
-            Array.Resize(ref pts, pts.Length + 1);
-            pts[pts.Length - 1] = p;
-            Points = pts;
+            Points = (Points ?? new SvgPoint[0]).Concat(new[] { p }).ToArray();
         }
     }
 

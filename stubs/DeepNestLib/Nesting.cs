@@ -10,23 +10,12 @@ namespace DeepNestLib
     public class SvgNestConfig
     {
         public PlacementTypeEnum placementType = PlacementTypeEnum.BOX;
-        public double scale = 1;
-        public double clipperScale = 10000000;
-        public bool exploreConcave;
-        public int mutationRate = 10;
-        public int populationSize = 10;
-        public float spacing;
-        public float sheetSpacing;
-        public int rotations = 4;
-        public double curveTolerance = 0.72;
-        public bool useHoles;
-        public double timeRatio = 0.5;
-        public bool mergeLines;
-        public bool simplify;
-        public bool clipByHull;
-        public bool clipByRects = true;
-        public double numapprox = 5;
-        public double approxlen = 5;
+        public double scale = 1, clipperScale = 10000000, curveTolerance = 0.72, timeRatio = 0.5;
+        public int mutationRate = 10, populationSize = 10, rotations = 4;
+        public float spacing, sheetSpacing;
+        public bool exploreConcave, useHoles, mergeLines, simplify, clipByHull, clipByRects = true;
+        // Curve sampling: degrees per step on arcs, length per segment on splines, most segments.
+        public double numapprox = 5, approxlen = 5;
         public int approxmaxseg = 100;
     }
 
@@ -132,14 +121,14 @@ namespace DeepNestLib
             {
                 int p = order[k];
                 bool done = false;
-                // The part's own angle first, then the others; sheets in list order.
-                for (int r = 0; r < rots && !done; r++)
+                // First sheet (in list order) where it fits; the part's own angle first, then the others.
+                for (int s = 0; s < sheets.Length && !done; s++)
                 {
-                    double angle = (rot[p] + r) % rots * 360.0 / rots;
-                    var e = GeometryUtil.Bounds(parts[p], angle);
-                    for (int s = 0; s < sheets.Length && !done; s++)
+                    var sb = sheetBox[s];
+                    for (int r = 0; r < rots && !done; r++)
                     {
-                        var sb = sheetBox[s];
+                        double angle = (rot[p] + r) % rots * 360.0 / rots;
+                        var e = GeometryUtil.Bounds(parts[p], angle);
                         var at = FindSpot(placed[s], e.width, e.height, sb.x + ss, sb.y + ss, sb.x + sb.width - ss, sb.y + sb.height - ss, sp);
                         if (at == null) continue;
                         placed[s].Add(at);
@@ -173,17 +162,16 @@ namespace DeepNestLib
             foreach (var y in ys)
             {
                 if (y + h > y1 + eps) break;
+                // Only boxes in this row matter; x values inside a box that was hit are skipped.
+                var row = placed.Where(b => y < b.y + b.height + sp - eps && b.y < y + h + sp - eps).ToList();
+                double skip = double.MinValue;
                 foreach (var x in xs)
                 {
+                    if (x < skip) continue;
                     if (x + w > x1 + eps) break;
-                    bool free = true;
-                    foreach (var b in placed)
-                        if (x < b.x + b.width + sp - eps && b.x < x + w + sp - eps && y < b.y + b.height + sp - eps && b.y < y + h + sp - eps)
-                        {
-                            free = false;
-                            break;
-                        }
-                    if (free) return new PolygonBounds { x = x, y = y, width = w, height = h };
+                    var hit = row.FirstOrDefault(b => x < b.x + b.width + sp - eps && b.x < x + w + sp - eps);
+                    if (hit == null) return new PolygonBounds { x = x, y = y, width = w, height = h };
+                    skip = hit.x + hit.width + sp - eps;
                 }
             }
             return null;

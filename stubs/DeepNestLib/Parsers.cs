@@ -7,6 +7,7 @@ using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
+using static DeepNestLib.DxfParser;
 
 namespace DeepNestLib
 {
@@ -55,7 +56,7 @@ namespace DeepNestLib
         {
             // Group code / value line pairs; each code 0 inside the ENTITIES section starts an entity.
             var lines = File.ReadAllLines(path);
-            var ents = new List<List<KeyValuePair<int, string>>>();
+            var ents = new List<List<(int c, string v)>>();
             bool inside = false;
             for (int i = 0; i + 1 < lines.Length; i += 2)
             {
@@ -63,14 +64,14 @@ namespace DeepNestLib
                 string val = lines[i + 1].Trim();
                 if (code == 2 && val == "ENTITIES") inside = true;
                 else if (code == 0 && val == "ENDSEC") inside = false;
-                else if (inside && code == 0) ents.Add(new List<KeyValuePair<int, string>>());
-                if (inside && ents.Count > 0) ents[ents.Count - 1].Add(new KeyValuePair<int, string>(code, val));
+                else if (inside && code == 0) ents.Add(new List<(int, string)>());
+                if (inside && ents.Count > 0) ents[ents.Count - 1].Add((code, val));
             }
             var edges = new List<LineElement>();
             foreach (var e in ents)
             {
-                Func<int, double> num = c => e.Where(kv => kv.Key == c).Select(kv => Num(kv.Value)).FirstOrDefault();
-                string type = e[0].Value;
+                Func<int, double> num = c => e.Where(kv => kv.c == c).Select(kv => Num(kv.v)).FirstOrDefault();
+                string type = e[0].v;
                 if (type == "LINE")
                     edges.Add(new LineElement { Start = P(num(10), num(20)), End = P(num(11), num(21)) });
                 else if (type == "ARC")
@@ -83,16 +84,16 @@ namespace DeepNestLib
             return Join(edges, path);
         }
 
-        private static void AddLwPolyline(List<LineElement> edges, List<KeyValuePair<int, string>> e)
+        private static void AddLwPolyline(List<LineElement> edges, List<(int c, string v)> e)
         {
             var v = new List<double[]>(); // x, y, bulge of the segment that starts there
             bool closed = false;
             foreach (var kv in e)
             {
-                if (kv.Key == 70) closed = ((int)Num(kv.Value) & 1) == 1;
-                else if (kv.Key == 10) v.Add(new[] { Num(kv.Value), 0, 0 });
-                else if (kv.Key == 20 && v.Count > 0) v[v.Count - 1][1] = Num(kv.Value);
-                else if (kv.Key == 42 && v.Count > 0) v[v.Count - 1][2] = Num(kv.Value);
+                if (kv.c == 70) closed = ((int)Num(kv.v) & 1) == 1;
+                else if (kv.c == 10) v.Add(new[] { Num(kv.v), 0, 0 });
+                else if (kv.c == 20 && v.Count > 0) v[v.Count - 1][1] = Num(kv.v);
+                else if (kv.c == 42 && v.Count > 0) v[v.Count - 1][2] = Num(kv.v);
             }
             for (int i = 0; i < (closed ? v.Count : v.Count - 1); i++)
             {
@@ -142,29 +143,29 @@ namespace DeepNestLib
             var edges = new List<LineElement>();
             foreach (var el in XDocument.Load(path).Descendants())
             {
-                Func<string, double> attr = n => el.Attributes().Where(a => a.Name.LocalName == n).Select(a => DxfParser.Num(a.Value)).FirstOrDefault();
+                Func<string, double> attr = n => el.Attributes().Where(a => a.Name.LocalName == n).Select(a => Num(a.Value)).FirstOrDefault();
                 string name = el.Name.LocalName;
                 var pts = new List<PointF>();
                 if (name == "polygon" || name == "polyline")
                 {
-                    var nums = Tokens((string)el.Attribute("points") ?? "").Select(DxfParser.Num).ToList();
+                    var nums = Tokens((string)el.Attribute("points") ?? "").Select(Num).ToList();
                     for (int i = 0; i + 1 < nums.Count; i += 2)
-                        pts.Add(DxfParser.P(nums[i], nums[i + 1]));
+                        pts.Add(P(nums[i], nums[i + 1]));
                     if (name == "polygon" && pts.Count > 0) pts.Add(pts[0]);
                 }
                 else if (name == "rect")
                 {
                     double x = attr("x"), y = attr("y"), w = attr("width"), h = attr("height");
-                    pts.AddRange(new[] { DxfParser.P(x, y), DxfParser.P(x + w, y), DxfParser.P(x + w, y + h), DxfParser.P(x, y + h), DxfParser.P(x, y) });
+                    pts.AddRange(new[] { P(x, y), P(x + w, y), P(x + w, y + h), P(x, y + h), P(x, y) });
                 }
                 else if (name == "circle")
-                    DxfParser.AddArc(edges, attr("cx"), attr("cy"), attr("r"), 0, 360);
+                    AddArc(edges, attr("cx"), attr("cy"), attr("r"), 0, 360);
                 else if (name == "path")
                     AddPath(edges, (string)el.Attribute("d") ?? "");
                 for (int i = 1; i < pts.Count; i++)
                     edges.Add(new LineElement { Start = pts[i - 1], End = pts[i] });
             }
-            return DxfParser.Join(edges, path);
+            return Join(edges, path);
         }
 
         private static List<string> Tokens(string s)
@@ -189,13 +190,13 @@ namespace DeepNestLib
                 if (up == 'Z' && letter)
                     (nx, ny) = (sx, sy);
                 else if (up == 'H' && isNum(i))
-                    nx = ox + DxfParser.Num(tok[i++]);
+                    nx = ox + Num(tok[i++]);
                 else if (up == 'V' && isNum(i))
-                    ny = oy + DxfParser.Num(tok[i++]);
+                    ny = oy + Num(tok[i++]);
                 else if ((up == 'M' || up == 'L') && isNum(i) && isNum(i + 1))
                 {
-                    nx = ox + DxfParser.Num(tok[i++]);
-                    ny = oy + DxfParser.Num(tok[i++]);
+                    nx = ox + Num(tok[i++]);
+                    ny = oy + Num(tok[i++]);
                 }
                 else
                     return;
@@ -205,7 +206,7 @@ namespace DeepNestLib
                     cmd = char.IsLower(cmd) ? 'l' : 'L';
                 }
                 else
-                    edges.Add(new LineElement { Start = DxfParser.P(cx, cy), End = DxfParser.P(nx, ny) });
+                    edges.Add(new LineElement { Start = P(cx, cy), End = P(nx, ny) });
                 (cx, cy) = (nx, ny);
             }
         }

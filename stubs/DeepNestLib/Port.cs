@@ -14,7 +14,7 @@ namespace DeepNestPort
         public Bitmap bmp;
         public Graphics gr;
         public bool EnableWheel = true;
-        public bool FocusOnMove;
+        public bool FocusOnMove = true;
 
         // Pixel = (X * zoom + ox, oy - Y * zoom): y grows upwards as in a drawing.
         private float zoom = 1, ox, oy;

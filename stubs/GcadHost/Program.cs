@@ -17,6 +17,9 @@ namespace GcadHost
 {
     public static class Program
     {
+        /// <summary>The objects instance commands run on: one of each class for the whole session.</summary>
+        public static readonly Dictionary<Type, object> Instances = new Dictionary<Type, object>();
+
         [STAThread]
         public static void Main(string[] args)
         {
@@ -41,8 +44,7 @@ namespace GcadHost
                     else
                         commands[attribute.GlobalName] = method;
                 }
-            // Instance commands run on one object of their class for the whole session.
-            var instances = new Dictionary<Type, object>();
+            Instances.Clear();
 
             while (true)
             {
@@ -60,8 +62,8 @@ namespace GcadHost
                     else if (commands.TryGetValue(line, out var method))
                     {
                         object target = null;
-                        if (!method.IsStatic && !instances.TryGetValue(method.DeclaringType, out target))
-                            instances[method.DeclaringType] = target = Activator.CreateInstance(method.DeclaringType);
+                        if (!method.IsStatic && !Instances.TryGetValue(method.DeclaringType, out target))
+                            Instances[method.DeclaringType] = target = Activator.CreateInstance(method.DeclaringType);
                         method.Invoke(target, null);
                     }
                     else
