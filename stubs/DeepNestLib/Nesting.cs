@@ -122,7 +122,8 @@ namespace DeepNestLib
                 int p = order[k];
                 bool done = false;
                 // First sheet (in list order) where it fits; the part's own angle first, then the others.
-                for (int s = 0; s < sheets.Length && !done; s++)
+                // A part without an outline (an entity that gave no loop) fits nowhere.
+                for (int s = 0; s < sheets.Length && !done && parts[p].Length >= 3; s++)
                 {
                     var sb = sheetBox[s];
                     for (int r = 0; r < rots && !done; r++)
