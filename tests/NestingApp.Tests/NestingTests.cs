@@ -1,26 +1,143 @@
 using System;
+using System.Globalization;
+using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using DeepNestLib;
 using Xunit;
 
 namespace NestingApp.Tests
 {
     public class NestingTests
     {
-        [Fact]
-        public void GSNesting_nests_and_Apply_draws_the_parts_on_the_sheet()
-        {
+        // Stops the nesting once there are candidates.
+        private static void Stop() =>
             Session.When<Form1>(f => f.Find<ListView>("listView1").Items.Count > 0 && f.Press("button_stop"));
-            Session.When<Form1>(f => f.Find<Button>("button_apply").Enabled && f.Press("button_apply"));
-            var output = Session.Run(
-                "PLINE", "0,0", "1000,0", "1000,500", "0,500", "", "Y",
-                "PLINE", "2000,0", "2200,0", "2200,100", "2000,100", "", "Y",
-                "CIRCLE", "3000,300", "50",
-                "GSNestingSheet", "6",
-                "GSNestingAdd", "7 8",
-                "GSNesting", "LIST");
-            Console.WriteLine(output);
-            Assert.Contains("x", output);
+
+        private static void Press(string button) => Session.When<Form1>(f => f.Press(button));
+
+        private static double[] Numbers(string line) =>
+            Regex.Matches(line.Substring(line.IndexOf(':')), @"-?\d+(\.\d+)?").Cast<Match>().Select(m => double.Parse(m.Value, CultureInfo.InvariantCulture)).ToArray();
+
+        [Fact]
+        public void GSNesting_without_sheets_or_parts_says_so()
+        {
+            var output = Session.Run("GSNesting", Session.Rect(0, 0, 100, 100), "GSNestingSheet", "6", "GSNesting", "GSNestingResult");
+            Assert.Contains(Properties.Resources.no_sheets + "\nCommand", output);
+            Assert.Contains(Properties.Resources.no_parts + "\nCommand", output);
+            Assert.EndsWith(Properties.Resources.no_parts + "\nCommand: ", output);
+        }
+
+        [Fact]
+        public void GSNesting_draws_copies_of_the_placed_parts_inside_the_sheet_and_off_each_other()
+        {
+            Session.When<Form_Qnt>(f =>
+            {
+                f.Find<NumericUpDown>("numericUpDown1").Value = 3;
+                return f.Press("button_ok");
+            });
+            Stop();
+            // Pick a candidate other than the first when there is one.
+            Session.When<Form1>(f =>
+            {
+                var list = f.Find<ListView>("listView1");
+                list.Items[list.Items.Count - 1].Selected = true;
+                return f.Press("button_apply");
+            });
+            var output = Session.Run(Session.Rect(5000, 0, 1000, 500), Session.Rect(0, 1000, 200, 100), "CIRCLE", "300,1100", "60",
+                Session.Rect(600, 1000, 150, 150), "CIRCLE", "675,1075", "40", Session.Rect(900, 1000, 100, 80), Session.Rect(0, 2000, 1200, 100),
+                "GSNestingSheet", "6", "GSNestingAdd", "7 8 12", "GSNestingAdd1", "9 10", "GSNestingAdd1N", "11", "GSNesting", "LIST");
+
+            var context = Session.Commands2.context;
+            var placed = context.Polygons.Where(p => p.fitted).ToList();
+            Assert.Equal(context.Polygons.Count - 1, placed.Count);
+            Assert.DoesNotContain(placed, p => context.part_items[context.PolygonsPar[context.Polygons.IndexOf(p)]].objectIds.Any(id => id.Handle == 12));
+            var boxes = placed.Select(p => GeometryUtil.getPolygonBounds(new NoFitPolygon
+            {
+                Points = p.Points.Select(q =>
+                {
+                    double a = p.rotation * Math.PI / 180;
+                    return new SvgPoint(q.x * Math.Cos(a) - q.y * Math.Sin(a) + p.x - p.sheet.x, q.x * Math.Sin(a) + q.y * Math.Cos(a) + p.y - p.sheet.y);
+                }).ToArray()
+            })).ToList();
+            for (int i = 0; i < boxes.Count; i++)
+                for (int j = i + 1; j < boxes.Count; j++)
+                    Assert.False(boxes[i].x < boxes[j].x + boxes[j].width - 1e-6 && boxes[j].x < boxes[i].x + boxes[i].width - 1e-6
+                        && boxes[i].y < boxes[j].y + boxes[j].height - 1e-6 && boxes[j].y < boxes[i].y + boxes[i].height - 1e-6, "parts overlap");
+
+            // Every copy lies on the layer within the drawn sheet: 2 + 2 (with the hole) + 3 entities.
+            var copies = Session.Listed(output).Where(l => l.Contains("layer GSNesting_Details")).ToList();
+            Assert.Equal(7, copies.Count);
+            foreach (var line in copies)
+            {
+                var n = Numbers(line);
+                double r = line.Contains("CIRCLE") ? n[2] : 0;
+                var xs = line.Contains("CIRCLE") ? new[] { n[0] } : n.Where((v, i) => i % 2 == 0).ToArray();
+                var ys = line.Contains("CIRCLE") ? new[] { n[1] } : n.Where((v, i) => i % 2 == 1).ToArray();
+                Assert.True(xs.Min() - r >= 4999.99 && xs.Max() + r <= 6000.01 && ys.Min() - r >= -0.01 && ys.Max() + r <= 500.01, line);
+            }
+        }
+
+        [Fact]
+        public void GSNesting_draws_outlines_when_copies_are_off_and_erases_what_it_drew()
+        {
+            Directory.CreateDirectory(Session.SettingsFolder);
+            File.WriteAllText(Session.SettingsFile, "<root><setting name=\"copyOriginals\" value=\"False\"/><setting name=\"gsnesting_layer\" value=\"Outlines\"/></root>");
+            string dxf = Path.Combine(Session.ConfigHome, "small.dxf");
+            File.WriteAllText(dxf, string.Join("\n", "0", "SECTION", "2", "ENTITIES", "0", "CIRCLE", "8", "0", "10", "0", "20", "0", "40", "20", "0", "ENDSEC", "0", "EOF"));
+            Session.OpenFiles(dxf);
+            Stop();
+            Press("button_apply");
+            Stop();
+            Press("button_eraseprevious");
+            Press("button_cancel");
+            Stop();
+            Press("button_apply");
+            Stop();
+            Press("button_eraseall");
+            Session.Answer("Yes");
+            Press("button_cancel");
+            try
+            {
+                var output = Session.Run(Session.Rect(0, 0, 1000, 500), Session.Rect(0, 1000, 300, 200), "CIRCLE", "150,1100", "50",
+                    "GSNestingSheet", "6", "GSNestingAddDxf", "GSNestingAdd1", "7 8", "GSNesting", "LIST", "GSNesting", "LIST", "GSNesting", "LIST", "GSNesting", "LIST");
+                var lists = output.Split(new[] { "Command: LIST" }, StringSplitOptions.None).Skip(1)
+                    .Select(l => Session.Listed("Command: LIST" + l).Count(e => e.Contains("LWPOLYLINE layer Outlines: closed"))).ToArray();
+                Assert.Equal(new[] { 3, 0, 3, 0 }, lists);
+            }
+            finally
+            {
+                File.Delete(Session.SettingsFile);
+            }
+        }
+
+        [Fact]
+        public void GSNestingResult_reopens_the_last_result_and_Apply_draws_it_again()
+        {
+            Stop();
+            Press("button_apply");
+            Session.When<Form1>(f => f.Find<ListView>("listView1").Items.Count > 0 && f.Press("button_apply"));
+            var output = Session.Run(Session.Rect(0, 0, 1000, 500), "CIRCLE", "2000,0", "50", "GSNestingSheet", "6", "GSNestingAdd", "7",
+                "GSNesting", "GSNestingResult", "LIST");
+            var copies = Session.Listed(output).Where(l => l.Contains("layer GSNesting_Details")).ToList();
+            Assert.Equal(2, copies.Count);
+            Assert.Equal(copies[0].Substring(copies[0].IndexOf(' ')), copies[1].Substring(copies[1].IndexOf(' ')));
+        }
+
+        [Fact]
+        public void GSNesting_figures_count_only_the_sheets_that_hold_parts()
+        {
+            string[] figures = null;
+            Session.When<Form1>(f =>
+            {
+                if (f.Find<ListView>("listView1").Items.Count == 0) return false;
+                figures = Enumerable.Range(1, 7).Select(i => f.Find<TextBox>("textBox" + i).Text).ToArray();
+                return f.Press("button_stop") && f.Press("button_cancel");
+            });
+            Session.Run(Session.Rect(0, 0, 400, 300), Session.Rect(0, 1000, 1000, 500), Session.Rect(0, 2000, 200, 100),
+                "GSNestingSheet", "6 7", "GSNestingAdd", "8", "GSNesting");
+            Assert.Equal(new[] { "2", 500000.0.ToString("#,0.00"), "1/1", 20000.0.ToString("#,0.00"), "4%", 600.0.ToString("#,0.00"), "1" }, figures);
         }
     }
 }

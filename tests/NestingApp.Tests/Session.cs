@@ -23,6 +23,7 @@ namespace NestingApp.Tests
 
         private static readonly Queue<KeyValuePair<string, Func<Form, bool>>> steps = new Queue<KeyValuePair<string, Func<Form, bool>>>();
         private static bool busy;
+        private static DateTime waiting = DateTime.Now;
 
         static Session()
         {
@@ -61,6 +62,7 @@ namespace NestingApp.Tests
             TextReader stdin = Console.In;
             Console.SetOut(output);
             Console.SetIn(new StringReader(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n"));
+            waiting = DateTime.Now;
             var timer = new Timer { Interval = 50 };
             timer.Tick += Tick;
             timer.Start();
@@ -83,6 +85,12 @@ namespace NestingApp.Tests
         private static void Tick(object sender, EventArgs e)
         {
             if (busy || steps.Count == 0) return;
+            if ((DateTime.Now - waiting).TotalSeconds > 30)
+            {
+                // A step that never comes true: close the dialogs so the session can end and fail.
+                foreach (var open in Application.OpenForms.Cast<Form>().ToList()) open.Close();
+                return;
+            }
             var step = steps.Peek();
             var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible &&
                 (f.GetType().FullName == step.Key || f.GetType().Name == step.Key));
@@ -90,7 +98,11 @@ namespace NestingApp.Tests
             busy = true;
             try
             {
-                if (step.Value(form)) steps.Dequeue();
+                if (step.Value(form))
+                {
+                    steps.Dequeue();
+                    waiting = DateTime.Now;
+                }
             }
             finally
             {

@@ -1,0 +1,99 @@
+using System.IO;
+using System.Linq;
+using DeepNestLib;
+using GrxCAD.DatabaseServices;
+using Xunit;
+
+namespace NestingApp.Tests
+{
+    public class RegisterTests
+    {
+        private static (double, double) Size(NoFitPolygon p)
+        {
+            var b = GeometryUtil.getPolygonBounds(p);
+            return (System.Math.Round(b.width), System.Math.Round(b.height));
+        }
+
+        [Fact]
+        public void GSNestingSheet_adds_each_outline_and_refuses_a_registered_one()
+        {
+            Session.Answer("OK");
+            Session.Run(Session.Rect(0, 0, 1000, 500), "CIRCLE", "2000,0", "100", "GSNestingSheet", "6 7", "GSNestingSheet", "7");
+            var sheets = Session.Commands2.context.sh_items;
+            Assert.Equal(new[] { (1000.0, 500.0), (200.0, 200.0) }, sheets.Select(s => (System.Math.Round(s.item.Width), System.Math.Round(s.item.Height))));
+            Assert.Equal(7, sheets[1].objectIds.Single().Handle);
+        }
+
+        [Fact]
+        public void GSNestingSheet1_joins_the_pieces_into_one_sheet_and_open_pieces_give_wrong_ent()
+        {
+            var output = Session.Run("LINE", "0,0", "1000,0", "LINE", "1000,500", "1000,0", "LINE", "1000,500", "0,500", "LINE", "0,0", "0,500",
+                "LINE", "0,900", "100,900", "LINE", "100,900", "100,990", "LINE", "100,990", "0,990",
+                "GSNestingSheet1", "6 7 8 9", "GSNestingSheet1", "10 11 12");
+            var sheet = Session.Commands2.context.sh_items.Single();
+            Assert.Equal(4, sheet.item.Points.Length);
+            Assert.Equal((1000.0, 500.0), (sheet.item.Width, sheet.item.Height));
+            Assert.Equal(4, sheet.objectIds.Count);
+            Assert.Contains(Properties.Resources.wrong_ent, output);
+        }
+
+        [Fact]
+        public void GSNestingAdd_makes_a_part_of_each_entity_and_names_an_unsupported_type()
+        {
+            var output = Session.Run(Session.Rect(0, 0, 200, 100), "CIRCLE", "500,500", "50", "PLINE", "0,0,1", "100,0", "", "Y",
+                "ELLIPSE", "0,0", "60,0", "0.5", "SPLINE", "0,0", "100,0", "50,80", "0,0", "", "LINE", "0,0", "10,10",
+                "GSNestingAdd", "6 7 8 9 10 11");
+            var parts = Session.Commands2.context.part_items;
+            Assert.Equal(new[] { (200.0, 100.0), (100.0, 100.0), (100.0, 50.0), (120.0, 60.0) }, parts.Take(4).Select(p => Size(p.item)));
+            Assert.True(GeometryUtil.getPolygonBounds(parts[4].item).height >= 80);
+            Assert.All(parts, p => Assert.Equal(1, p.qnt));
+            Assert.Contains(string.Format(Properties.Resources.unsup_ent, "LINE"), output);
+        }
+
+        [Fact]
+        public void GSNestingAdd1_joins_the_selection_into_one_part_with_its_hole()
+        {
+            Session.Run(Session.Rect(0, 0, 300, 200), "CIRCLE", "150,100", "50", "GSNestingAdd1", "6 7");
+            var part = Session.Commands2.context.part_items.Single();
+            Assert.Equal((300.0, 200.0), Size(part.item));
+            Assert.Equal((100.0, 100.0), Size(part.item.children.Single()));
+            Assert.Equal(2, part.objectIds.Count);
+        }
+
+        [Fact]
+        public void GSNestingAdd1N_asks_the_quantity_opens_on_the_last_and_Cancel_adds_nothing()
+        {
+            decimal opened = 0;
+            Session.When<Form_Qnt>(f =>
+            {
+                f.Find<System.Windows.Forms.NumericUpDown>("numericUpDown1").Value = 3;
+                return f.Press("button_ok");
+            });
+            Session.When<Form_Qnt>(f =>
+            {
+                opened = f.Find<System.Windows.Forms.NumericUpDown>("numericUpDown1").Value;
+                return f.Press("button_cancel");
+            });
+            Session.Run(Session.Rect(0, 0, 100, 50), "GSNestingAdd1N", "6", "GSNestingAdd1N", "6");
+            Assert.Equal(3, Session.Commands2.context.part_items.Single().qnt);
+            Assert.Equal(3, opened);
+        }
+
+        [Fact]
+        public void GSNestingAddDxf_makes_one_part_of_each_file()
+        {
+            string dxf = Path.Combine(Session.ConfigHome, "plate.dxf"), svg = Path.Combine(Session.ConfigHome, "ring.svg");
+            Directory.CreateDirectory(Session.ConfigHome);
+            File.WriteAllText(dxf, string.Join("\n", "0", "SECTION", "2", "ENTITIES", "0", "LWPOLYLINE", "8", "0", "90", "4", "70", "1",
+                "10", "0", "20", "0", "10", "100", "20", "0", "10", "100", "20", "50", "10", "0", "20", "50", "0", "ENDSEC", "0", "EOF"));
+            File.WriteAllText(svg, "<svg xmlns=\"http://www.w3.org/2000/svg\"><rect x=\"0\" y=\"0\" width=\"40\" height=\"30\"/><circle cx=\"20\" cy=\"15\" r=\"5\"/></svg>");
+            Session.OpenFiles(dxf, svg);
+            Session.Run("GSNestingAddDxf");
+            var parts = Session.Commands2.context.part_items;
+            Assert.Equal(new[] { "plate.dxf", "ring.svg" }, parts.Select(p => p.name));
+            Assert.Equal(new[] { (100.0, 50.0), (40.0, 30.0) }, parts.Select(p => Size(p.item)));
+            Assert.Single(parts[1].item.children);
+            Assert.All(parts, p => Assert.Equal(ObjectId.Null, p.objectIds.Single()));
+        }
+    }
+}
