@@ -125,16 +125,28 @@ namespace NestingApp.Tests
             Assert.Equal(copies[0].Substring(copies[0].IndexOf(' ')), copies[1].Substring(copies[1].IndexOf(' ')));
         }
 
+        // Whether sheet i of the dialog is drawn in the middle of its view.
+        private static bool Centred(Form1 f, int i)
+        {
+            var sheet = f.contextA.Sheets[i];
+            var b = GeometryUtil.getPolygonBounds(sheet);
+            var p = f.drawContext.Transform(new System.Drawing.PointF((float)(sheet.x + b.x + b.width / 2), (float)(sheet.y + b.y + b.height / 2)));
+            var box = f.Find<PictureBox>("pictureBox1");
+            return Math.Abs(p.X - box.Width / 2f) < 1 && Math.Abs(p.Y - box.Height / 2f) < 1;
+        }
+
         [Fact]
-        public void GSNesting_figures_count_only_the_sheets_that_hold_parts()
+        public void GSNesting_figures_count_only_the_sheets_that_hold_parts_and_Fit_frames_one_sheet()
         {
             string[] figures = null;
             Session.When<Form1>(f =>
             {
                 if (f.Find<ListView>("listView1").Items.Count == 0) return false;
                 figures = Enumerable.Range(1, 7).Select(i => f.Find<TextBox>("textBox" + i).Text).ToArray();
-                return f.Press("button_stop") && f.Press("button_cancel");
+                return f.Press("button_stop") && f.Press("button_fitnext");
             });
+            Session.When<Form1>(f => Centred(f, 1) && f.Press("button_fit1"));
+            Session.When<Form1>(f => Centred(f, 0) && f.Press("button_cancel"));
             Session.Run(Session.Rect(0, 0, 400, 300), Session.Rect(0, 1000, 1000, 500), Session.Rect(0, 2000, 200, 100),
                 "GSNestingSheet", "6 7", "GSNestingAdd", "8", "GSNesting");
             Assert.Equal(new[] { "2", 500000.0.ToString("#,0.00"), "1/1", 20000.0.ToString("#,0.00"), "4%", 600.0.ToString("#,0.00"), "1" }, figures);
