@@ -11,9 +11,18 @@ namespace NestingApp.Tests
 {
     public class NestingTests
     {
-        // Stops the nesting once there are candidates.
-        private static void Stop() =>
-            Session.When<Form1>(f => f.Find<ListView>("listView1").Items.Count > 0 && f.Press("button_stop"));
+        // Stops the nesting a moment after the first candidates show, as a user would: the dialog
+        // places the sheets when it first draws them.
+        private static void Stop()
+        {
+            DateTime? shown = null;
+            Session.When<Form1>(f =>
+            {
+                if (f.Find<ListView>("listView1").Items.Count == 0) return false;
+                shown = shown ?? DateTime.Now;
+                return (DateTime.Now - shown.Value).TotalSeconds > 0.3 && f.Press("button_stop");
+            });
+        }
 
         private static void Press(string button) => Session.When<Form1>(f => f.Press(button));
 
@@ -45,14 +54,14 @@ namespace NestingApp.Tests
                 list.Items[list.Items.Count - 1].Selected = true;
                 return f.Press("button_apply");
             });
-            var output = Session.Run(Session.Rect(5000, 0, 1000, 500), Session.Rect(0, 1000, 200, 100), "CIRCLE", "300,1100", "60",
+            var output = Session.Run(Session.Rect(5000, 0, 300, 250), Session.Rect(8000, 0, 300, 250), Session.Rect(0, 1000, 200, 100), "CIRCLE", "300,1100", "60",
                 Session.Rect(600, 1000, 150, 150), "CIRCLE", "675,1075", "40", Session.Rect(900, 1000, 100, 80), Session.Rect(0, 2000, 1200, 100),
-                "GSNestingSheet", "6", "GSNestingAdd", "7 8 12", "GSNestingAdd1", "9 10", "GSNestingAdd1N", "11", "GSNesting", "LIST");
+                "GSNestingSheet", "6 7", "GSNestingAdd", "8 9 13", "GSNestingAdd1", "10 11", "GSNestingAdd1N", "12", "GSNesting", "LIST");
 
             var context = Session.Commands2.context;
             var placed = context.Polygons.Where(p => p.fitted).ToList();
             Assert.Equal(context.Polygons.Count - 1, placed.Count);
-            Assert.DoesNotContain(placed, p => context.part_items[context.PolygonsPar[context.Polygons.IndexOf(p)]].objectIds.Any(id => id.Handle == 12));
+            Assert.DoesNotContain(placed, p => context.part_items[context.PolygonsPar[context.Polygons.IndexOf(p)]].objectIds.Any(id => id.Handle == 13));
             var boxes = placed.Select(p => GeometryUtil.getPolygonBounds(new NoFitPolygon
             {
                 Points = p.Points.Select(q =>
@@ -66,17 +75,20 @@ namespace NestingApp.Tests
                     Assert.False(boxes[i].x < boxes[j].x + boxes[j].width - 1e-6 && boxes[j].x < boxes[i].x + boxes[i].width - 1e-6
                         && boxes[i].y < boxes[j].y + boxes[j].height - 1e-6 && boxes[j].y < boxes[i].y + boxes[i].height - 1e-6, "parts overlap");
 
-            // Every copy lies on the layer within the drawn sheet: 2 + 2 (with the hole) + 3 entities.
+            // Every copy lies on the layer within one of the drawn sheets, and both sheets are used:
+            // 2 + 2 (with the hole) + 3 entities.
             var copies = Session.Listed(output).Where(l => l.Contains("layer GSNesting_Details")).ToList();
             Assert.Equal(7, copies.Count);
-            foreach (var line in copies)
+            var onSheets = copies.Select(line =>
             {
                 var n = Numbers(line);
                 double r = line.Contains("CIRCLE") ? n[2] : 0;
                 var xs = line.Contains("CIRCLE") ? new[] { n[0] } : n.Where((v, i) => i % 2 == 0).ToArray();
                 var ys = line.Contains("CIRCLE") ? new[] { n[1] } : n.Where((v, i) => i % 2 == 1).ToArray();
-                Assert.True(xs.Min() - r >= 4999.99 && xs.Max() + r <= 6000.01 && ys.Min() - r >= -0.01 && ys.Max() + r <= 500.01, line);
-            }
+                Assert.True(ys.Min() - r >= -0.01 && ys.Max() + r <= 250.01, line);
+                return new[] { 5000, 8000 }.Single(x => xs.Min() - r >= x - 0.01 && xs.Max() + r <= x + 300.01);
+            });
+            Assert.Equal(2, onSheets.Distinct().Count());
         }
 
         [Fact]
@@ -96,6 +108,11 @@ namespace NestingApp.Tests
             Press("button_apply");
             Stop();
             Press("button_eraseall");
+            Session.Answer("No");
+            // No keeps the layer as it is; the dialog opens again.
+            Session.When<Form1>(f => Session.Commands2.context.current_all_oids.Count == 3
+                && GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.Entities.Count(e => e.Layer == "Outlines") == 3
+                && f.Press("button_eraseall"));
             Session.Answer("Yes");
             Press("button_cancel");
             try
@@ -115,11 +132,16 @@ namespace NestingApp.Tests
         [Fact]
         public void GSNestingResult_reopens_the_last_result_and_Apply_draws_it_again()
         {
+            string dxf = Path.Combine(Session.ConfigHome, "file.dxf");
+            Directory.CreateDirectory(Session.ConfigHome);
+            File.WriteAllText(dxf, string.Join("\n", "0", "SECTION", "2", "ENTITIES", "0", "CIRCLE", "8", "0", "10", "0", "20", "0", "40", "20", "0", "ENDSEC", "0", "EOF"));
+            Session.OpenFiles(dxf);
             Stop();
             Press("button_apply");
             Session.When<Form1>(f => f.Find<ListView>("listView1").Items.Count > 0 && f.Press("button_apply"));
             var output = Session.Run(Session.Rect(0, 0, 1000, 500), "CIRCLE", "2000,0", "50", "GSNestingSheet", "6", "GSNestingAdd", "7",
-                "GSNesting", "GSNestingResult", "LIST");
+                "GSNestingAddDxf", "GSNesting", "GSNestingResult", "LIST");
+            // The file part has no entity to copy, so only the circle is drawn, each time.
             var copies = Session.Listed(output).Where(l => l.Contains("layer GSNesting_Details")).ToList();
             Assert.Equal(2, copies.Count);
             Assert.Equal(copies[0].Substring(copies[0].IndexOf(' ')), copies[1].Substring(copies[1].IndexOf(' ')));

@@ -27,12 +27,11 @@ namespace NestingApp.Tests
         [Fact]
         public void GSNestingSheet1_joins_the_pieces_into_one_sheet_and_open_pieces_give_wrong_ent()
         {
-            var output = Session.Run("LINE", "0,0", "1000,0", "LINE", "1000,500", "1000,0", "LINE", "1000,500", "0,500", "LINE", "0,0", "0,500",
-                "LINE", "0,900", "100,900", "LINE", "100,900", "100,990", "LINE", "100,990", "0,990",
+            var output = Session.Run("LINE", "0,0", "1000,0", "LINE", "1000,500", "1000,0", "ARC", "500,500", "500", "0", "180", "LINE", "0,0", "0,500",
+                "LINE", "0,1900", "100,1900", "LINE", "100,1900", "100,1990", "LINE", "100,1990", "0,1990",
                 "GSNestingSheet1", "6 7 8 9", "GSNestingSheet1", "10 11 12");
             var sheet = Session.Commands2.context.sh_items.Single();
-            Assert.Equal(4, sheet.item.Points.Length);
-            Assert.Equal((1000.0, 500.0), (sheet.item.Width, sheet.item.Height));
+            Assert.Equal((1000.0, 1000.0), (System.Math.Round(sheet.item.Width), System.Math.Round(sheet.item.Height)));
             Assert.Equal(4, sheet.objectIds.Count);
             Assert.Contains(Properties.Resources.wrong_ent, output);
         }
@@ -41,11 +40,14 @@ namespace NestingApp.Tests
         public void GSNestingAdd_makes_a_part_of_each_entity_and_names_an_unsupported_type()
         {
             var output = Session.Run(Session.Rect(0, 0, 200, 100), "CIRCLE", "500,500", "50", "PLINE", "0,0,1", "100,0", "", "Y",
-                "ELLIPSE", "0,0", "60,0", "0.5", "SPLINE", "0,0", "100,0", "50,80", "0,0", "", "LINE", "0,0", "10,10",
-                "GSNestingAdd", "6 7 8 9 10 11");
+                "ELLIPSE", "0,0", "60,0", "0.5", "SPLINE", "0,0", "100,0", "50,80", "0,0", "",
+                "2DPOLY", "N", "0,0", "50,0", "50,40", "", "Y", "2DPOLY", "Y", "0,0", "100,0", "100,100", "0,100", "", "Y", "LINE", "0,0", "10,10",
+                "GSNestingAdd", "6 7 8 9 10 11 15 20");
             var parts = Session.Commands2.context.part_items;
             Assert.Equal(new[] { (200.0, 100.0), (100.0, 100.0), (100.0, 50.0), (120.0, 60.0) }, parts.Take(4).Select(p => Size(p.item)));
             Assert.True(GeometryUtil.getPolygonBounds(parts[4].item).height >= 80);
+            Assert.Equal((50.0, 40.0), Size(parts[5].item));
+            Assert.True(GeometryUtil.getPolygonBounds(parts[6].item).width >= 100);
             Assert.All(parts, p => Assert.Equal(1, p.qnt));
             Assert.Contains(string.Format(Properties.Resources.unsup_ent, "LINE"), output);
         }
