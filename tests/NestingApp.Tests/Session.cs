@@ -24,6 +24,7 @@ namespace NestingApp.Tests
         private static readonly Queue<KeyValuePair<string, Func<Form, bool>>> steps = new Queue<KeyValuePair<string, Func<Form, bool>>>();
         private static bool busy;
         private static DateTime waiting = DateTime.Now;
+        private static bool stuck;
 
         static Session()
         {
@@ -63,6 +64,7 @@ namespace NestingApp.Tests
             Console.SetOut(output);
             Console.SetIn(new StringReader(string.Join("\n", lines.SelectMany(l => l as string[] ?? new[] { (string)l })) + "\n"));
             waiting = DateTime.Now;
+            stuck = false;
             var timer = new Timer { Interval = 50 };
             timer.Tick += Tick;
             timer.Start();
@@ -78,19 +80,22 @@ namespace NestingApp.Tests
             }
             int left = steps.Count;
             steps.Clear();
-            Assert.True(left == 0, left + " dialog steps were not run:\n" + output);
+            Assert.True(left == 0 && !stuck, left + " dialog steps were not run:\n" + output);
             return output.ToString();
         }
 
         private static void Tick(object sender, EventArgs e)
         {
-            if (busy || steps.Count == 0) return;
+            if (busy) return;
             if ((DateTime.Now - waiting).TotalSeconds > 30)
             {
-                // A step that never comes true: close the dialogs so the session can end and fail.
+                // A dialog no step answers, or a step that never comes true: close the dialogs so
+                // the session can end and fail.
+                stuck = true;
                 foreach (var open in Application.OpenForms.Cast<Form>().ToList()) open.Close();
                 return;
             }
+            if (steps.Count == 0) return;
             var step = steps.Peek();
             var form = Application.OpenForms.Cast<Form>().LastOrDefault(f => f.Visible &&
                 (f.GetType().FullName == step.Key || f.GetType().Name == step.Key));
