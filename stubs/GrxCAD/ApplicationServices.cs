@@ -50,7 +50,7 @@ namespace GrxCAD.EditorInput
 {
     using GrxCAD.ApplicationServices;
 
-    public enum PromptStatus { OK, Cancel, Error, None }
+    public enum PromptStatus { OK, Cancel, Error }
 
     public class SelectedObject
     {
@@ -62,7 +62,6 @@ namespace GrxCAD.EditorInput
     {
         private readonly List<ObjectId> ids;
         internal SelectionSet(List<ObjectId> ids) { this.ids = ids; }
-        public int Count => ids.Count;
         public ObjectId[] GetObjectIds() => ids.ToArray();
         public IEnumerator<SelectedObject> GetEnumerator() => ids.Select(id => new SelectedObject(id)).GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();

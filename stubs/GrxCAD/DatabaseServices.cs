@@ -9,7 +9,7 @@ using GrxCAD.Runtime;
 
 namespace GrxCAD.DatabaseServices
 {
-    public enum OpenMode { ForRead, ForWrite, ForNotify }
+    public enum OpenMode { ForRead, ForWrite }
 
     /// <summary>A handle on an object of the database; the number is the id the user types.</summary>
     public struct ObjectId
@@ -144,7 +144,6 @@ namespace GrxCAD.DatabaseServices
         public ObjectIdCollection(ObjectId[] values) { ids = new List<ObjectId>(values); }
         public int Count => ids.Count;
         public ObjectId this[int index] => ids[index];
-        public void Add(ObjectId id) => ids.Add(id);
         public IEnumerator<ObjectId> GetEnumerator() => ids.GetEnumerator();
         IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
     }

@@ -8,9 +8,9 @@ using GrxCAD.Geometry;
 
 namespace GrxCAD.DatabaseServices
 {
-    public enum SegmentType { Line, Arc, Coincident, Point, Empty }
+    public enum SegmentType { Line, Arc, Coincident, Point }
 
-    public enum Poly2dType { SimplePoly, FitCurvePoly, QuadSplinePoly, CubicSplinePoly }
+    public enum Poly2dType { SimplePoly, FitCurvePoly }
 
     public abstract class Entity : DBObject
     {

@@ -5,7 +5,7 @@ using System;
 namespace GrxCAD.Runtime
 {
     [Flags]
-    public enum CommandFlags { Modal = 0, Transparent = 1, UsePickSet = 2, Redraw = 4, Session = 0x200000 }
+    public enum CommandFlags { Modal = 0 }
 
     /// <summary>Names a command; the host registers it when it loads the assembly.</summary>
     [AttributeUsage(AttributeTargets.Method, AllowMultiple = true)]
