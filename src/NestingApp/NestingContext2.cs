@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Drawing;
 using System.Linq;
 using DeepNestLib;
 using GrxCAD.DatabaseServices;
@@ -86,24 +87,13 @@ namespace NestingApp
                     p.y = sheet.y + pi.y;
                     placed++;
                     placedPartsArea += Math.Abs(GeometryUtil.polygonArea(p));
-                    placedPartsPerimeter += Perimeter(p) + (p.children ?? new List<NoFitPolygon>()).Sum(Perimeter);
+                    placedPartsPerimeter += new[] { p }.Concat(p.children ?? new List<NoFitPolygon>())
+                        .Sum(c => new LocalContour { Points = c.Points.Select(q => new PointF((float)q.x, (float)q.y)).ToList() }.Len);
                 }
             }
             PlacedPartsCount = placed;
             MaterialUtilization = totalSheetsArea2 > 0 ? placedPartsArea / totalSheetsArea2 : 0;
             emptySheetsCount = Sheets.Count - usedSheets;
-        }
-
-        private static double Perimeter(NoFitPolygon p)
-        {
-            double len = 0;
-            for (int i = 0; i < p.Points.Length; i++)
-            {
-                var a = p.Points[i];
-                var b = p.Points[(i + 1) % p.Points.Length];
-                len += Math.Sqrt((b.x - a.x) * (b.x - a.x) + (b.y - a.y) * (b.y - a.y));
-            }
-            return len;
         }
     }
 }
