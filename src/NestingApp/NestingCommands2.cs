@@ -492,9 +492,7 @@ namespace NestingApp
                             var seDetail = (DBObject)acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForRead);
 
                             RawDetail s = new RawDetail();
-                            // The result of makeDetail is not checked; an entity that failed
-                            // conversion still reaches ToNfp below with whatever is in s.
-                            makeDetail(doc, acTrans, seDetail, ref s);
+                            if (!makeDetail(doc, acTrans, seDetail, ref s)) continue;
 
                             DeepNestLib.NoFitPolygon nfp = s.ToNfp();
                             s.BoundingBox();
@@ -634,7 +632,7 @@ namespace NestingApp
                             var seDetail = (DBObject)acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForRead);
 
                             RawDetail s = new RawDetail();
-                            makeDetail(doc, acTrans, seDetail, ref s);
+                            if (!makeDetail(doc, acTrans, seDetail, ref s)) continue;
 
                             var oids = new List<ObjectId> { seDetail.ObjectId };
                             // The source object id is stored with the part so that copyEnt can

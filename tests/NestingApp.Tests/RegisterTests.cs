@@ -15,10 +15,10 @@ namespace NestingApp.Tests
         }
 
         [Fact]
-        public void GSNestingSheet_adds_each_outline_and_refuses_a_registered_one()
+        public void GSNestingSheet_adds_each_closed_outline_and_refuses_a_registered_one()
         {
             Session.Answer("OK");
-            Session.Run(Session.Rect(0, 0, 1000, 500), "CIRCLE", "2000,0", "100", "GSNestingSheet", "6 7", "GSNestingSheet", "7");
+            Session.Run(Session.Rect(0, 0, 1000, 500), "CIRCLE", "2000,0", "100", "LINE", "0,600", "500,600", "GSNestingSheet", "6 7 8", "GSNestingSheet", "7");
             var sheets = Session.Commands2.context.sh_items;
             Assert.Equal(new[] { (1000.0, 500.0), (200.0, 200.0) }, sheets.Select(s => (System.Math.Round(s.item.Width), System.Math.Round(s.item.Height))));
             Assert.Equal(7, sheets[1].objectIds.Single().Handle);
@@ -37,7 +37,7 @@ namespace NestingApp.Tests
         }
 
         [Fact]
-        public void GSNestingAdd_makes_a_part_of_each_entity_and_names_an_unsupported_type()
+        public void GSNestingAdd_makes_a_part_of_each_entity_and_skips_an_unsupported_type()
         {
             var output = Session.Run(Session.Rect(0, 0, 200, 100), "CIRCLE", "500,500", "50", "PLINE", "0,0,1", "100,0", "", "Y",
                 "ELLIPSE", "0,0", "60,0", "0.5", "SPLINE", "0,0", "100,0", "50,80", "0,0", "",
@@ -48,6 +48,7 @@ namespace NestingApp.Tests
             Assert.True(GeometryUtil.getPolygonBounds(parts[4].item).height >= 80);
             Assert.Equal((50.0, 40.0), Size(parts[5].item));
             Assert.True(GeometryUtil.getPolygonBounds(parts[6].item).width >= 100);
+            Assert.Equal(7, parts.Count);
             Assert.All(parts, p => Assert.Equal(1, p.qnt));
             Assert.Contains(string.Format(Properties.Resources.unsup_ent, "LINE"), output);
         }
