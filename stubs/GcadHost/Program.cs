@@ -65,6 +65,7 @@ namespace GcadHost
                         if (!method.IsStatic && !Instances.TryGetValue(method.DeclaringType, out target))
                             Instances[method.DeclaringType] = target = Activator.CreateInstance(method.DeclaringType);
                         method.Invoke(target, null);
+                        System.Windows.Forms.Application.DoEvents();
                     }
                     else
                         Console.Write("\nUnknown command \"" + line + "\".");
