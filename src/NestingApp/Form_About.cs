@@ -29,7 +29,6 @@ namespace NestingApp
 			button_ok.Name = "button_ok";
 			button_ok.Text = "OK";
 			button_ok.DialogResult = DialogResult.OK;
-			button_ok.Click += (s, e) => Close();
 			ClientSize = new Size(280, 110);
 			Controls.Add(label1);
 			Controls.Add(button_ok);

@@ -173,7 +173,6 @@ namespace NestingApp
 			button_cancel.Size = new Size(88, 28);
 			button_cancel.Anchor = AnchorStyles.Bottom | AnchorStyles.Right;
 			button_cancel.DialogResult = DialogResult.Cancel;
-			button_cancel.Click += (s, e) => Close();
 			Controls.Add(panel1);
 			Controls.Add(button_ok);
 			Controls.Add(button_cancel);
