@@ -52,12 +52,12 @@ namespace Utils
         {
             ObjectId result = ObjectId.Null;
 
-            // The layer table comes from a transaction that has already ended; only its record ids
-            // are enumerated here, and each record is opened in the new transaction below.
-            LayerTable layerTable = (LayerTable)OpenObjectForRead(HostApplicationServices.WorkingDatabase.LayerTableId);
+            // The layer table and each record are opened in the same transaction, so the table is
+            // still open while its record ids are enumerated.
             Transaction transaction = HostApplicationServices.WorkingDatabase.TransactionManager.StartTransaction();
             try
             {
+                LayerTable layerTable = (LayerTable)transaction.GetObject(HostApplicationServices.WorkingDatabase.LayerTableId, OpenMode.ForRead);
 
                 foreach (ObjectId objectId in layerTable)
                 {
