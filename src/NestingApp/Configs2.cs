@@ -202,6 +202,8 @@ namespace NestingApp
             docEle.Add(new XElement("setting",
                 new XAttribute("name", "mergeLines"), new XAttribute("value", SvgNest.Config.mergeLines.ToString())));
             docEle.Add(new XElement("setting",
+                new XAttribute("name", "simplify"), new XAttribute("value", SvgNest.Config.simplify.ToString())));
+            docEle.Add(new XElement("setting",
                 new XAttribute("name", "clipByHull"), new XAttribute("value", SvgNest.Config.clipByHull.ToString())));
             docEle.Add(new XElement("setting",
                 new XAttribute("name", "clipByRects"), new XAttribute("value", SvgNest.Config.clipByRects.ToString())));

@@ -257,10 +257,10 @@ namespace NestingApp
 				{
 					continue;
 				}
-				GraphicsPath graphicsPath = new GraphicsPath();
+				using GraphicsPath graphicsPath = new GraphicsPath();
 				if (item.Points != null && item.Points.Any())
 				{
-					Matrix matrix = new Matrix();
+					using Matrix matrix = new Matrix();
 					matrix.Translate((float)item.x, (float)item.y);
 					matrix.Rotate(item.rotation);
 					PointF[] array = item.Points.Select((SvgPoint z) => new PointF((float)z.x, (float)z.y)).ToArray();
@@ -282,11 +282,12 @@ namespace NestingApp
 					{
 						if (item == hoveredNfp || dragNfp == item)
 						{
-							drawContext.gr.FillPath(new SolidBrush(Color.Blue), graphicsPath);
+							drawContext.gr.FillPath(Brushes.Blue, graphicsPath);
 						}
 						else
 						{
-							drawContext.gr.FillPath(new SolidBrush(MyPlugin.Config2.colorD), graphicsPath);
+							using SolidBrush brush = new SolidBrush(MyPlugin.Config2.colorD);
+							drawContext.gr.FillPath(brush, graphicsPath);
 						}
 					}
 					drawContext.gr.DrawPath(Pens.Black, graphicsPath);
@@ -353,6 +354,9 @@ namespace NestingApp
 			{
 				return;
 			}
+			// A start after Stop clears the flag and lets Stop end this run as well.
+			stop = false;
+			button_stop.Enabled = true;
 			// The worker runs NestIterate in a loop until stop is set; every pass refreshes the
 			// list and labels. Any exception ends the loop silently, and th is cleared so a later
 			// start can create a new thread.
@@ -370,17 +374,18 @@ namespace NestingApp
 						contextA.NestIterate();
 						UpdateNestsList();
 						displayProgress(1f);
-						// These label writes happen on the worker thread; the IsHandleCreated
-						// checks only skip them while the control has no window handle.
+						// The labels are written on the UI thread through Invoke, as the list is;
+						// the IsHandleCreated checks skip them while the control has no window
+						// handle.
 						if (label1.IsHandleCreated)
 						{
-							label1.Text = num.ToString();
+							label1.Invoke(new Action(delegate { label1.Text = num.ToString(); }));
 						}
 						num++;
 						stopwatch.Stop();
 						if (toolStripStatusLabel1.IsHandleCreated)
 						{
-							toolStripStatusLabel1.Text = "Nesting time: " + stopwatch.ElapsedMilliseconds.ToString() + "ms";
+							toolStripStatusLabel1.Invoke(new Action(delegate { toolStripStatusLabel1.Text = "Nesting time: " + stopwatch.ElapsedMilliseconds.ToString() + "ms"; }));
 						}
 					}
 					while (!stop);

@@ -42,9 +42,9 @@ namespace NestingApp
                 // PI * 0.25, about 1.5708.
                 AddLightweightPolyline(apt, p.x, p.y, 2 * Math.PI * (p.rotation / 360));
             }
-            // The form is closed only after its polygons have been drawn, since they are read from
-            // its context.
-            f.Close();
+            // The form is disposed only after its polygons have been drawn, since they are read
+            // from its context.
+            f.Dispose();
         }
 
         public static void AddLightweightPolyline(List<GrxCAD.Geometry.Point2d> pts, double dx, double dy, double rot)
@@ -244,12 +244,12 @@ namespace NestingApp
                 IdMapping acIDMap = new IdMapping();
 
                 // DeepCloneObjects fills the map with pairs for the selected objects and anything
-                // they own; only pairs marked as cloned get moved, and the originals stay where
-                // they were.
+                // they own; only the cloned selected objects are moved, which moves what they own
+                // with them, and the originals stay where they were.
                 db.DeepCloneObjects(ents, db.CurrentSpaceId, acIDMap, false);
                 foreach (IdPair e in acIDMap)
                 {
-                    if (e.IsCloned == false)
+                    if (e.IsCloned == false || e.IsPrimary == false)
                     {
                         continue;
                     }

@@ -74,10 +74,11 @@ namespace NestingApp
                                 // radians, and dividing that by the step angle gives the sample
                                 // count. For example, a quarter arc of radius 10 has length
                                 // 15.708, which is 1.5708 rad; with numapprox = 5 the step is
-                                // 0.0873 rad, so 18 samples.
+                                // 0.0873 rad, so 18 samples. A short arc still gets its two
+                                // end points.
                                 var sa = pl.GetArcSegmentAt(i);
                                 var dij = ((CircularArc3d)sa).GetInterval();
-                                var segmentCount = (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians));
+                                var segmentCount = Math.Max(2, (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
                                 PointOnCurve3d[] points = ((CircularArc3d)sa).GetSamplePoints(segmentCount);
                                 for (int j = 0; j < points.Length; j++)
                                 {
@@ -161,9 +162,8 @@ namespace NestingApp
                 if (acPoly == null) { x3++; return false; }
 
                 var contour = new LocalContour();
-                // With i running through 360, the last sample repeats the first point, so the
-                // j-1/j pairs below close the ring without a wrap-around edge. For example,
-                // numapprox = 10 gives 37 points and 36 edges.
+                // With i running through 360, the last sample repeats the first point when
+                // numapprox divides 360. For example, numapprox = 10 gives 37 points and 36 edges.
                 for (double i = 0; i <= 360; i += SvgNest.Config.numapprox)
                 {
                     var rad = i * Math.PI / 180;
@@ -172,12 +172,13 @@ namespace NestingApp
                     contour.Points.Add(new System.Drawing.PointF((float)x, (float)y));
                 }
 
-                // Edges are built from consecutive pairs only, and closure relies on the repeated
-                // 360-degree point.
-                for (int j = 1; j < contour.Points.Count; j++)
+                // Edges are built from consecutive pairs, and the last edge wraps to the first
+                // point, so the ring closes even without a 360-degree sample; a wrap onto the
+                // repeated point has no length and is dropped below.
+                for (int j = 1; j <= contour.Points.Count; j++)
                 {
                     var p1 = contour.Points[j - 1];
-                    var p2 = contour.Points[j];
+                    var p2 = contour.Points[j % contour.Points.Count];
                     elements.Add(new LineElement { Start = p1, End = p2 });
                 }
             }
@@ -280,7 +281,7 @@ namespace NestingApp
                                 {
                                     var sa = pl.GetArcSegmentAt(i);
                                     var dij = ((CircularArc3d)sa).GetInterval();
-                                    var segmentCount = (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians));
+                                    var segmentCount = Math.Max(2, (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
                                     PointOnCurve3d[] points = ((CircularArc3d)sa).GetSamplePoints(segmentCount);
                                     for (int j = 0; j < points.Length; j++)
                                     {
@@ -300,7 +301,9 @@ namespace NestingApp
                             contour0.Points.Add(new System.Drawing.PointF((float)p.X, (float)p.Y));
                         }
                     }
-                    for (int j = 0; j < contour0.Points.Count; j++)
+                    // Only a closed polyline gets the edge from its last vertex back to the
+                    // first; an open one is a fragment that the other pieces close.
+                    for (int j = 0; j < contour0.Points.Count - (pl.Closed ? 0 : 1); j++)
                     {
                         var p = contour0.Points[j];
                         var next = contour0.Points[(j + 1) % contour0.Points.Count];
@@ -322,7 +325,7 @@ namespace NestingApp
                             contour.Points.Add(new System.Drawing.PointF((float)vert.Position.X, (float)vert.Position.Y));
                         }
                         if (contour.Len < 3) { x3++; continue; }
-                        for (int j = 0; j < contour.Points.Count; j++)
+                        for (int j = 0; j < contour.Points.Count - (pl.Closed ? 0 : 1); j++)
                         {
                             var p = contour.Points[j];
                             var next = contour.Points[(j + 1) % contour.Points.Count];
@@ -360,10 +363,10 @@ namespace NestingApp
                         contour.Points.Add(new System.Drawing.PointF((float)x, (float)y));
                     }
 
-                    for (int j = 1; j < contour.Points.Count; j++)
+                    for (int j = 1; j <= contour.Points.Count; j++)
                     {
                         var p1 = contour.Points[j - 1];
-                        var p2 = contour.Points[j];
+                        var p2 = contour.Points[j % contour.Points.Count];
                         elems.Add(new LineElement { Start = p1, End = p2 });
                     }
 

@@ -153,6 +153,8 @@ namespace GrxCAD.DatabaseServices
         public ObjectId Key { get; }
         public ObjectId Value { get; }
         public bool IsCloned { get; }
+        // The stand-in clones only the objects asked for, never what they own.
+        public bool IsPrimary => true;
         public IdPair(ObjectId key, ObjectId value, bool isCloned) { Key = key; Value = value; IsCloned = isCloned; }
     }
 

@@ -34,13 +34,15 @@ namespace NestingApp.Tests
         public void XXX_writes_the_settings_in_force()
         {
             SvgNest.Config.rotations = 7;
+            SvgNest.Config.simplify = true;
             try
             {
                 Session.Run("XXX");
                 var values = XDocument.Load(Session.SettingsFile).Descendants("setting")
                     .ToDictionary(e => (string)e.Attribute("name"), e => (string)e.Attribute("value"));
-                Assert.Equal(23, values.Count);
+                Assert.Equal(24, values.Count);
                 Assert.Equal("7", values["rotations"]);
+                Assert.Equal("True", values["simplify"]);
                 Assert.Equal("GSNesting_Details", values["gsnesting_layer"]);
             }
             finally

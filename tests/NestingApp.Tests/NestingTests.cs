@@ -130,6 +130,24 @@ namespace NestingApp.Tests
         }
 
         [Fact]
+        public void GSNesting_Start_after_Stop_nests_on_until_the_next_Stop()
+        {
+            Stop();
+            DateTime? stopped = null;
+            int before = 0;
+            Session.When<Form1>(f =>
+            {
+                stopped = stopped ?? DateTime.Now;
+                if ((DateTime.Now - stopped.Value).TotalSeconds < 0.5) return false;
+                before = int.Parse(f.Find<Label>("label1").Text);
+                return f.Press("button_start");
+            });
+            Session.When<Form1>(f => int.Parse(f.Find<Label>("label1").Text) > before && f.Press("button_stop"));
+            Press("button_cancel");
+            Session.Run(Session.Rect(0, 0, 1000, 500), Session.Rect(0, 1000, 100, 100), "GSNestingSheet", "6", "GSNestingAdd", "7", "GSNesting");
+        }
+
+        [Fact]
         public void GSNestingResult_reopens_the_last_result_and_Apply_draws_it_again()
         {
             string dxf = Path.Combine(Session.ConfigHome, "file.dxf");

@@ -64,6 +64,24 @@ namespace NestingApp.Tests
         }
 
         [Fact]
+        public void GSNestingAdd1_closes_an_open_polyline_with_the_lines_and_a_circle_whose_step_does_not_divide_360()
+        {
+            SvgNest.Config.numapprox = 7;
+            try
+            {
+                Session.Run("LINE", "300,200", "0,200", "LINE", "0,200", "0,0", "PLINE", "0,0", "300,0", "300,200", "", "N", "CIRCLE", "1000,0", "50",
+                    "GSNestingAdd1", "6 7 8", "GSNestingAdd", "9", "GSNestingAdd1", "9");
+                var parts = Session.Commands2.context.part_items;
+                Assert.Equal(60000, System.Math.Round(System.Math.Abs(GeometryUtil.polygonArea(parts[0].item))));
+                Assert.Equal(new[] { (100.0, 100.0), (100.0, 100.0) }, parts.Skip(1).Select(p => Size(p.item)));
+            }
+            finally
+            {
+                SvgNest.Config = new SvgNestConfig();
+            }
+        }
+
+        [Fact]
         public void GSNestingAdd1N_asks_the_quantity_opens_on_the_last_and_Cancel_adds_nothing()
         {
             decimal opened = 0;
