@@ -608,8 +608,10 @@ namespace NestingApp
 			isCur = true;
 		}
 
+		// A run that Start resumed may still be going when the dialog closes; it ends here.
 		private void Form1_FormClosed(object sender, FormClosedEventArgs e)
 		{
+			stop = true;
 		}
 
 		protected override void Dispose(bool disposing)
