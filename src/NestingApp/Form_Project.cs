@@ -37,7 +37,7 @@ namespace NestingApp
 			InitializeComponent();
 			context = co;
 			AddSheetRow(0);
-			addD(0);
+			AddPartRow(0);
 		}
 
 		private static string Dim(double w, double h)
@@ -54,7 +54,7 @@ namespace NestingApp
 			}
 		}
 
-		public void addD(int from)
+		public void AddPartRow(int from)
 		{
 			for (int i = from; i < context.part_items.Count; i++)
 			{

@@ -252,7 +252,7 @@ namespace NestingApp
         /// (lines, arcs and others) can later be joined into one outline. oids receives only the
         /// entities that produced edges.
         /// </summary>
-        private bool makeElement1(Document doc, Transaction acTrans, SelectionSet acSSet, ref List<ObjectId> oids, ref List<LineElement> elems)
+        private bool collectElements(Document doc, Transaction acTrans, SelectionSet acSSet, ref List<ObjectId> oids, ref List<LineElement> elems)
         {
             int x1 = 0;
             int x3 = 0;
@@ -467,7 +467,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("GSNestingGroup", "GSNestingSheet", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add222()
+        public void AddSheets()
         {
             try
             {
@@ -542,7 +542,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("GSNestingGroup", "GSNestingSheet1", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add222_2()
+        public void AddJoinedSheet()
         {
             try
             {
@@ -568,7 +568,7 @@ namespace NestingApp
 
                     using (Transaction acTrans = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
 	                {
-                        makeElement1(doc, acTrans, acSSet, ref oids, ref elems);
+                        collectElements(doc, acTrans, acSSet, ref oids, ref elems);
                         acTrans.Commit();
                     }
                     // The same filtering and joining as in makeDetail, applied to the combined
@@ -616,7 +616,7 @@ namespace NestingApp
         [CommandMethod("NestingGroup", "GSNestingAdd", CommandFlags.Modal)]
         [CommandMethod("NestingGroup", "AA", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add1()
+        public void AddParts()
         {
             try
             {
@@ -658,7 +658,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("NestingGroup", "GSNestingAdd1", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add1one()
+        public void AddJoinedPart()
         {
             try
             {
@@ -676,7 +676,7 @@ namespace NestingApp
                     using (Transaction acTrans = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
                     {
                         var acSSet = acSSPrompt.Value;
-                        makeElement1(doc, acTrans, acSSet, ref oids, ref elems);
+                        collectElements(doc, acTrans, acSSet, ref oids, ref elems);
                         acTrans.Commit();
                     }
                     elems = elems.Where(z => z.Start.DistTo(z.End) > DxfParser.RemoveThreshold).ToList();
@@ -714,7 +714,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("NestingGroup", "GSNestingAdd1N", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add1oneN()
+        public void AddJoinedPartWithQuantity()
         {
             try
             {
@@ -732,7 +732,7 @@ namespace NestingApp
                     using (Transaction acTrans = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Database.TransactionManager.StartTransaction())
                     {
                         var acSSet = acSSPrompt.Value;
-                        makeElement1(doc, acTrans, acSSet, ref oids, ref elems);
+                        collectElements(doc, acTrans, acSSet, ref oids, ref elems);
                         acTrans.Commit();
                     }
                     elems = elems.Where(z => z.Start.DistTo(z.End) > DxfParser.RemoveThreshold).ToList();
@@ -778,7 +778,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("NestingGroup", "GSNestingAddDxf", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Add1Dxf()
+        public void AddPartFiles()
         {
             try
             {
@@ -839,7 +839,7 @@ namespace NestingApp
         [CommandMethod("GSNestingGroup", "GSNesting", CommandFlags.Modal)]
         [CommandMethod("GSNestingGroup", "RR", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Run1()
+        public void RunNesting()
         {
             Document doc = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             if (context.sh_items.Count < 1) { doc.Editor.WriteMessage(Properties.Resources.no_sheets); return; }
@@ -1007,7 +1007,7 @@ namespace NestingApp
         /// </summary>
         [CommandMethod("GSNestingGroup", "GSNestingResult", CommandFlags.Modal)]
         [Obfuscation(Exclude = false, Feature = "rename")]
-        public void Run1res()
+        public void ShowNestingResult()
         {
             Document doc = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
             if (context.sh_items.Count < 1) { doc.Editor.WriteMessage(Properties.Resources.no_sheets); return; }
@@ -1133,26 +1133,26 @@ namespace NestingApp
                     // The count is captured before the add, so the form can start its new rows at
                     // that index.
                     int count = context.sh_items.Count;
-                    this.Add222_2();
+                    this.AddJoinedSheet();
                     frm.AddSheetRow(count);
                 }
                 else if (frm.ReturnValue1 == 2)
                 {
                     int count = context.part_items.Count;
-                    this.Add1();
-                    frm.addD(count);
+                    this.AddParts();
+                    frm.AddPartRow(count);
                 }
                 else if (frm.ReturnValue1 == 3)
                 {
                     int count = context.part_items.Count;
-                    this.Add1one();
-                    frm.addD(count);
+                    this.AddJoinedPart();
+                    frm.AddPartRow(count);
                 }
                 else if (frm.ReturnValue1 == 4)
                 {
                     int count = context.part_items.Count;
-                    this.Add1Dxf();
-                    frm.addD(count);
+                    this.AddPartFiles();
+                    frm.AddPartRow(count);
                 }
                 else
                 {
