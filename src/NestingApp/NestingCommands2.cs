@@ -35,24 +35,19 @@ namespace NestingApp
         public static double Tolerance = 0.000001;
         /// <summary>
         /// Converts one drawing entity into closed outlines appended to s.Outers; returns false for
-        /// an unsupported type, a failed cast or too few points. The x1..x3 counters are local and
-        /// are never reported to the caller.
+        /// an unsupported type, a failed cast or too few points.
         /// </summary>
         private bool makeDetail(Document doc, Transaction acTrans, DBObject a1, ref RawDetail s)
         {
-            int x1 = 0;
-            int x2 = 0;
-            int x3 = 0;
-
             var elements = new List<LineElement>();
             // The branch is chosen by DXF class name, and each branch still casts with "as" and
             // rejects a null result.
             if (a1.Id.ObjectClass.DxfName == "LWPOLYLINE")
             {
-                var contour0 = new LocalContour() { };
+                var contour0 = new LocalContour();
 
                 Polyline pl = a1 as Polyline;
-                if (pl == null) { x3++; return false; }
+                if (pl == null) return false;
                 int nV = pl.NumberOfVertices;
 
                 // A polyline with bulges has arc segments that must be sampled; one without bulges
@@ -77,21 +72,21 @@ namespace NestingApp
                                 // 0.0873 rad, so 18 samples. A short arc still gets its two
                                 // end points.
                                 var sa = pl.GetArcSegmentAt(i);
-                                var dij = ((CircularArc3d)sa).GetInterval();
-                                var segmentCount = Math.Max(2, (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
-                                PointOnCurve3d[] points = ((CircularArc3d)sa).GetSamplePoints(segmentCount);
+                                var dij = sa.GetInterval();
+                                var segmentCount = Math.Max(2, (int)Math.Round(sa.GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
+                                PointOnCurve3d[] points = sa.GetSamplePoints(segmentCount);
                                 for (int j = 0; j < points.Length; j++)
                                 {
                                     contour0.Points.Add(new PointF((float)points[j].Point.X, (float)points[j].Point.Y));
                                 }
                             }
                     // An outline needs at least three points to enclose an area.
-                    if (contour0.Points.Count < 3) { x3++; return false; }
+                    if (contour0.Points.Count < 3) return false;
                 }
                 else
                 {
                     // Fewer than two vertices cannot form any edge.
-                    if (nV < 2) { x3++; return false; }
+                    if (nV < 2) return false;
                     for (int j = 0; j < nV; j++)
                     {
                         var p = pl.GetPoint2dAt(j);
@@ -111,7 +106,7 @@ namespace NestingApp
             else if (a1.Id.ObjectClass.DxfName == "POLYLINE")
             {
                 Polyline2d pl = a1 as Polyline2d;
-                if (pl == null) { x3++; return false; }
+                if (pl == null) return false;
 
                 var contour = new LocalContour();
                 // A simple 2D polyline keeps straight edges between its vertex objects; fitted or
@@ -125,7 +120,7 @@ namespace NestingApp
                         var vert = (Vertex2d)acTrans.GetObject(v, OpenMode.ForRead);
                         contour.Points.Add(new System.Drawing.PointF((float)vert.Position.X, (float)vert.Position.Y));
                     }
-                    if (contour.Len < 3) { x3++; return false; }
+                    if (contour.Len < 3) return false;
                     for (int j = 0; j < contour.Points.Count; j++)
                     {
                         var p = contour.Points[j];
@@ -135,7 +130,6 @@ namespace NestingApp
                 }
                 else
                 {
-                    var curveCurve = (Curve)pl;
                     // The count is the length divided by approxlen, capped at approxmaxseg. For
                     // example, a length of 100 with approxlen 2 gives 50 segments, unless the cap
                     // is lower.
@@ -143,23 +137,23 @@ namespace NestingApp
                     // The step is in curve parameter units, not length, so spacing along the curve
                     // follows the parameterisation.
                     double step = (pl.EndParam - pl.StartParam) / segmentCount;
-                    System.Drawing.PointF previous = new System.Drawing.PointF((float)curveCurve.StartPoint.X, (float)curveCurve.StartPoint.Y); ;
-                    for (double i = curveCurve.StartParam; i < curveCurve.EndParam; i += step)
+                    System.Drawing.PointF previous = new System.Drawing.PointF((float)pl.StartPoint.X, (float)pl.StartPoint.Y);
+                    for (double i = pl.StartParam; i < pl.EndParam; i += step)
                     {
-                        Point3d pointOnCurve = curveCurve.GetPointAtParameter(i);
+                        Point3d pointOnCurve = pl.GetPointAtParameter(i);
                         var vert2D = new System.Drawing.PointF((float)pointOnCurve.X, (float)pointOnCurve.Y);
                         elements.Add(new LineElement { Start = previous, End = vert2D });
                         previous = vert2D;
                     }
                     // The last edge is tied to the exact end point, because stepping by a
                     // floating-point amount may stop short of EndParam.
-                    elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curveCurve.EndPoint.X, (float)curveCurve.EndPoint.Y) });
+                    elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)pl.EndPoint.X, (float)pl.EndPoint.Y) });
                 }
             }
             else if (a1.Id.ObjectClass.DxfName == "CIRCLE")
             {
-                Circle acPoly = a1 as Circle;
-                if (acPoly == null) { x3++; return false; }
+                Circle circle = a1 as Circle;
+                if (circle == null) return false;
 
                 var contour = new LocalContour();
                 // With i running through 360, the last sample repeats the first point when
@@ -167,8 +161,8 @@ namespace NestingApp
                 for (double i = 0; i <= 360; i += SvgNest.Config.numapprox)
                 {
                     var rad = i * Math.PI / 180;
-                    var x = acPoly.Center.X + (double)(acPoly.Radius * Math.Cos(rad));
-                    var y = acPoly.Center.Y + (double)(acPoly.Radius * Math.Sin(rad));
+                    var x = circle.Center.X + circle.Radius * Math.Cos(rad);
+                    var y = circle.Center.Y + circle.Radius * Math.Sin(rad);
                     contour.Points.Add(new System.Drawing.PointF((float)x, (float)y));
                 }
 
@@ -184,16 +178,15 @@ namespace NestingApp
             }
             else if (a1.Id.ObjectClass.DxfName == "ELLIPSE")
             {
-                Ellipse acPoly = a1 as Ellipse;
-                if (acPoly == null) { x3++; return false; }
+                Ellipse curve = a1 as Ellipse;
+                if (curve == null) return false;
 
-                var curve = (Curve)acPoly;
                 // The parameter span in radians is converted to degrees and divided by numapprox
                 // to get the count. For example, a full ellipse spans 2π, which is 360 degrees; at
                 // numapprox 5 that gives 72 segments.
                 int segmentCount = (int)Math.Round(Math.Abs((curve.EndParam - curve.StartParam) * 180 / (SvgNest.Config.numapprox * Math.PI)));
                 double step = (curve.EndParam - curve.StartParam) / segmentCount;
-                System.Drawing.PointF previous = new System.Drawing.PointF((float)acPoly.StartPoint.X, (float)acPoly.StartPoint.Y); ;
+                System.Drawing.PointF previous = new System.Drawing.PointF((float)curve.StartPoint.X, (float)curve.StartPoint.Y);
                 // The loop starts one step in because the start point is already held in previous;
                 // the end point is added after the loop.
                 for (double i = curve.StartParam + step; i < curve.EndParam; i += step)
@@ -203,14 +196,12 @@ namespace NestingApp
                     elements.Add(new LineElement { Start = previous, End = vert2D });
                     previous = vert2D;
                 }
-                elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)acPoly.EndPoint.X, (float)acPoly.EndPoint.Y) });
+                elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
             }
             else if (a1.Id.ObjectClass.DxfName == "SPLINE")
             {
-                var contour = new LocalContour();
-                Spline acPoly = a1 as Spline;
-                if (acPoly == null) { x3++; return false; }
-                var curve = (Curve)acPoly;
+                Spline curve = a1 as Spline;
+                if (curve == null) return false;
                 // The distance at EndParam minus the distance at StartParam is the spline's
                 // length, and it is used the same way as the polyline length above.
                 var minLen = curve.GetDistanceAtParameter(curve.StartParam);
@@ -229,7 +220,6 @@ namespace NestingApp
             else
             {
                 doc.Editor.WriteMessage(Properties.Resources.unsup_ent, a1.Id.ObjectClass.DxfName);
-                x1++;
                 return false;
             }
 
@@ -243,7 +233,7 @@ namespace NestingApp
             s.Outers.AddRange(loops);
 
             // Any loop with fewer than three points makes the whole entity fail.
-            if (s.Outers.Any(z => z.Points.Count < 3)) { x2++; return false; }
+            if (s.Outers.Any(z => z.Points.Count < 3)) return false;
 
             return true;
         }
@@ -254,8 +244,6 @@ namespace NestingApp
         /// </summary>
         private bool collectElements(Document doc, Transaction acTrans, SelectionSet acSSet, ref List<ObjectId> oids, ref List<LineElement> elems)
         {
-            int x1 = 0;
-            int x3 = 0;
             foreach (SelectedObject acSSObj in acSSet)
             {
                 var a1 = (DBObject)acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForRead);
@@ -264,9 +252,9 @@ namespace NestingApp
                 // here may be an open fragment of a larger outline.
                 if (a1.Id.ObjectClass.DxfName == "LWPOLYLINE")
                 {
-                    var contour0 = new LocalContour() { };
+                    var contour0 = new LocalContour();
                     Polyline pl = a1 as Polyline;
-                    if (pl == null) { x3++; continue; }
+                    if (pl == null) continue;
                     int nV = pl.NumberOfVertices;
                     if (pl.HasBulges)
                     {
@@ -280,9 +268,9 @@ namespace NestingApp
                                 else
                                 {
                                     var sa = pl.GetArcSegmentAt(i);
-                                    var dij = ((CircularArc3d)sa).GetInterval();
-                                    var segmentCount = Math.Max(2, (int)Math.Round(((CircularArc3d)sa).GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
-                                    PointOnCurve3d[] points = ((CircularArc3d)sa).GetSamplePoints(segmentCount);
+                                    var dij = sa.GetInterval();
+                                    var segmentCount = Math.Max(2, (int)Math.Round(sa.GetLength(dij.LowerBound, dij.UpperBound, Tolerance) / sa.Radius / (SvgNest.Config.numapprox * DegreesToRadians)));
+                                    PointOnCurve3d[] points = sa.GetSamplePoints(segmentCount);
                                     for (int j = 0; j < points.Length; j++)
                                     {
                                         contour0.Points.Add(new PointF((float)points[j].Point.X, (float)points[j].Point.Y));
@@ -290,11 +278,11 @@ namespace NestingApp
                                 }
                         // A failed entity is skipped with continue, so the rest of the selection
                         // is still processed.
-                        if (contour0.Points.Count < 3) { x3++; continue; }
+                        if (contour0.Points.Count < 3) continue;
                     }
                     else
                     {
-                        if (nV < 2) { x3++; continue; }
+                        if (nV < 2) continue;
                         for (int i = 0; i < nV; i++)
                         {
                             var p = pl.GetPoint2dAt(i);
@@ -314,7 +302,7 @@ namespace NestingApp
                 else if (a1.Id.ObjectClass.DxfName == "POLYLINE")
                 {
                     Polyline2d pl = a1 as Polyline2d;
-                    if (pl == null) { x3++; continue; }
+                    if (pl == null) continue;
 
                     var contour = new LocalContour();
                     if (pl.PolyType == Poly2dType.SimplePoly)
@@ -324,7 +312,7 @@ namespace NestingApp
                             var vert = (Vertex2d)acTrans.GetObject(v, OpenMode.ForRead);
                             contour.Points.Add(new System.Drawing.PointF((float)vert.Position.X, (float)vert.Position.Y));
                         }
-                        if (contour.Len < 3) { x3++; continue; }
+                        if (contour.Len < 3) continue;
                         for (int j = 0; j < contour.Points.Count - (pl.Closed ? 0 : 1); j++)
                         {
                             var p = contour.Points[j];
@@ -334,32 +322,31 @@ namespace NestingApp
                     }
                     else
                     {
-                        var curveCurve = (Curve)pl;
                         int segmentCount = Math.Min((int)Math.Round(pl.Length / SvgNest.Config.approxlen), SvgNest.Config.approxmaxseg);
                         double step = (pl.EndParam - pl.StartParam) / segmentCount;
-                        System.Drawing.PointF previous = new System.Drawing.PointF((float)curveCurve.StartPoint.X, (float)curveCurve.StartPoint.Y); ;
-                        for (double i = curveCurve.StartParam; i < curveCurve.EndParam; i += step)
+                        System.Drawing.PointF previous = new System.Drawing.PointF((float)pl.StartPoint.X, (float)pl.StartPoint.Y);
+                        for (double i = pl.StartParam; i < pl.EndParam; i += step)
                         {
-                            Point3d pointOnCurve = curveCurve.GetPointAtParameter(i);
+                            Point3d pointOnCurve = pl.GetPointAtParameter(i);
                             var vert2D = new System.Drawing.PointF((float)pointOnCurve.X, (float)pointOnCurve.Y);
                             elems.Add(new LineElement { Start = previous, End = vert2D });
                             previous = vert2D;
                         }
-                        elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curveCurve.EndPoint.X, (float)curveCurve.EndPoint.Y) });
+                        elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)pl.EndPoint.X, (float)pl.EndPoint.Y) });
                     }
                     oids.Add(a1.ObjectId);
                 }
                 else if (a1.Id.ObjectClass.DxfName == "CIRCLE")
                 {
-                    Circle acPoly = a1 as Circle;
-                    if (acPoly == null) { x3++; continue; }
+                    Circle circle = a1 as Circle;
+                    if (circle == null) continue;
 
                     var contour = new LocalContour();
                     for (double i = 0; i <= 360; i += SvgNest.Config.numapprox)
                     {
                         var rad = i * Math.PI / 180;
-                        var x = acPoly.Center.X + (double)(acPoly.Radius * Math.Cos(rad));
-                        var y = acPoly.Center.Y + (double)(acPoly.Radius * Math.Sin(rad));
+                        var x = circle.Center.X + circle.Radius * Math.Cos(rad);
+                        var y = circle.Center.Y + circle.Radius * Math.Sin(rad);
                         contour.Points.Add(new System.Drawing.PointF((float)x, (float)y));
                     }
 
@@ -387,15 +374,14 @@ namespace NestingApp
                 }
                 else if (a1.Id.ObjectClass.DxfName == "ARC")
                 {
-                    Arc acPoly = a1 as Arc;
-                    if (acPoly == null) { x3++; continue; }
+                    Arc curve = a1 as Arc;
+                    if (curve == null) continue;
 
-                    var curve = (Curve)acPoly;
                     // The segment count is worked out from the arc's sweep angle in the same way
                     // as for the ellipse.
                     int segmentCount = (int)Math.Round(Math.Abs((curve.EndParam - curve.StartParam) * 180 / (SvgNest.Config.numapprox * Math.PI)));
                     double step = (curve.EndParam - curve.StartParam) / segmentCount;
-                    System.Drawing.PointF previous = new System.Drawing.PointF((float)acPoly.StartPoint.X, (float)acPoly.StartPoint.Y);
+                    System.Drawing.PointF previous = new System.Drawing.PointF((float)curve.StartPoint.X, (float)curve.StartPoint.Y);
                     // Intermediate samples only; the arc's true start and end points anchor the
                     // first and last edges so that they meet adjacent pieces exactly.
                     for (double i = curve.StartParam + step; i < curve.EndParam; i += step)
@@ -405,19 +391,18 @@ namespace NestingApp
                         elems.Add(new LineElement { Start = previous, End = vert2D });
                         previous = vert2D;
                     }
-                    elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)acPoly.EndPoint.X, (float)acPoly.EndPoint.Y) });
+                    elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
 
                     oids.Add(a1.ObjectId);
                 }
                 else if (a1.Id.ObjectClass.DxfName == "ELLIPSE")
                 {
-                    Ellipse acPoly = a1 as Ellipse;
-                    if (acPoly == null) { x3++; continue; }
+                    Ellipse curve = a1 as Ellipse;
+                    if (curve == null) continue;
 
-                    var curve = (Curve)acPoly;
                     int segmentCount = (int)Math.Round(Math.Abs((curve.EndParam - curve.StartParam) * 180 / (SvgNest.Config.numapprox * Math.PI)));
                     double step = (curve.EndParam - curve.StartParam) / segmentCount;
-                    System.Drawing.PointF previous = new System.Drawing.PointF((float)acPoly.StartPoint.X, (float)acPoly.StartPoint.Y); ;
+                    System.Drawing.PointF previous = new System.Drawing.PointF((float)curve.StartPoint.X, (float)curve.StartPoint.Y);
                     for (double i = curve.StartParam + step; i < curve.EndParam; i += step)
                     {
                         Point3d pointOnCurve = curve.GetPointAtParameter(i);
@@ -425,16 +410,14 @@ namespace NestingApp
                         elems.Add(new LineElement { Start = previous, End = vert2D });
                         previous = vert2D;
                     }
-                    elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)acPoly.EndPoint.X, (float)acPoly.EndPoint.Y) });
+                    elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
 
                     oids.Add(a1.ObjectId);
                 }
                 else if (a1.Id.ObjectClass.DxfName == "SPLINE")
                 {
-                    var contour = new LocalContour();
-                    Spline acPoly = a1 as Spline;
-                    if (acPoly == null) { x3++; return false; }
-                    var curve = (Curve)acPoly;
+                    Spline curve = a1 as Spline;
+                    if (curve == null) return false;
                     var minLen = curve.GetDistanceAtParameter(curve.StartParam);
                     int segmentCount = Math.Min((int)Math.Round((curve.GetDistanceAtParameter(curve.EndParam) - minLen) / SvgNest.Config.approxlen), SvgNest.Config.approxmaxseg);
                     double step = (curve.EndParam - curve.StartParam) / segmentCount;
@@ -453,7 +436,6 @@ namespace NestingApp
                 else
                 {
                     doc.Editor.WriteMessage(Properties.Resources.unsup_ent, a1.Id.ObjectClass.DxfName);
-                    x1++;
                     continue;
                 }
             }
