@@ -130,7 +130,7 @@ namespace NestingApp
         private int tickProgress;
         private Panel panel1;
 
-        public Form1(ref NestingContext2 co, bool fs)
+        public Form1(ref NestingContext2 context, bool startAtOnce)
 		{
 			InitializeComponent();
 
@@ -140,8 +140,8 @@ namespace NestingApp
 			this.panel1.Controls.Add(this.progressBar1);
 
 
-			contextA = co;
-			fstart = fs;
+			contextA = context;
+			fstart = startAtOnce;
 			listView1.DoubleBuffered(true);
 			drawContext = new DrawingContext(pictureBox1);
 			drawContext.FocusOnMove = false;
@@ -206,18 +206,18 @@ namespace NestingApp
 			// origin.
 			if (contextA.Sheets.Count > 0)
 			{
-				PolygonBounds polygonBounds = GeometryUtil.getPolygonBounds(contextA.Sheets[0]);
+				PolygonBounds firstBounds = GeometryUtil.getPolygonBounds(contextA.Sheets[0]);
 				contextA.Sheets[0].x = 0.0;
 				contextA.Sheets[0].y = 0.0;
-				double num = 0.0;
-				double num2 = polygonBounds.height * 0.05;
+				double offset = 0.0;
+				double gap = firstBounds.height * 0.05;
 				for (int i = 1; i < contextA.Sheets.Count; i++)
 				{
-					NoFitPolygon nFP = contextA.Sheets[i];
-					PolygonBounds polygonBounds2 = GeometryUtil.getPolygonBounds(nFP);
-					num = num + polygonBounds2.height + num2;
-					nFP.x = polygonBounds.x - polygonBounds2.x;
-					nFP.y = polygonBounds.y - polygonBounds2.y - num;
+					NoFitPolygon sheet = contextA.Sheets[i];
+					PolygonBounds bounds = GeometryUtil.getPolygonBounds(sheet);
+					offset = offset + bounds.height + gap;
+					sheet.x = firstBounds.x - bounds.x;
+					sheet.y = firstBounds.y - bounds.y - offset;
 				}
 			}
 
@@ -231,8 +231,8 @@ namespace NestingApp
 			// mouse down, so the part follows the cursor whatever the zoom.
 			if (drag && dragNfp != null)
 			{
-				dragNfp.x = startx + (0.0 - startCursorX + (double)mouseP.X);
-				dragNfp.y = starty + (0.0 - startCursorY + (double)mouseP.Y);
+				dragNfp.x = startx + (mouseP.X - startCursorX);
+				dragNfp.y = starty + (mouseP.Y - startCursorY);
 			}
 			drawContext.gr.SmoothingMode = SmoothingMode.AntiAlias;
 			drawContext.gr.Clear(Color.White);
@@ -295,41 +295,41 @@ namespace NestingApp
 					{
 						continue;
 					}
-					double num3 = 0.0;
-					double num4 = 0.0;
-					bool flag = false;
+					double sheetArea = 0.0;
+					double partsArea = 0.0;
+					bool sheetFound = false;
 					SheetPlacement sheetPlacement = nest.nests.First();
 					// Utilization per sheet: the placed part area over the area of this sheet,
 					// taken from the first nest's first placement set. For example, parts of 600
-					// on a sheet of 1000 give 60%. If no entry matches, num3 stays 0 and flag
-					// stays false, so the text is not drawn.
-					foreach (SheetPlacementItem item2 in sheetPlacement.placements.First())
+					// on a sheet of 1000 give 60%. If no entry matches, sheetArea stays 0 and
+					// sheetFound stays false, so the text is not drawn.
+					foreach (SheetPlacementItem sheetItem in sheetPlacement.placements.First())
 					{
-						int sid = item2.sheetId;
+						int sid = sheetItem.sheetId;
 						if (sid == item.id)
 						{
-							NoFitPolygon nFP2 = contextA.Sheets.FirstOrDefault((NoFitPolygon z) => z.id == sid);
-							if (nFP2 == null)
+							NoFitPolygon sheet = contextA.Sheets.FirstOrDefault((NoFitPolygon z) => z.id == sid);
+							if (sheet == null)
 							{
 								continue;
 							}
-							num3 += Math.Abs(GeometryUtil.polygonArea(nFP2));
-							flag = true;
-							foreach (PlacementItem sitem in item2.sheetplacements)
+							sheetArea += Math.Abs(GeometryUtil.polygonArea(sheet));
+							sheetFound = true;
+							foreach (PlacementItem sitem in sheetItem.sheetplacements)
 							{
-								NoFitPolygon nFP3 = contextA.Polygons.FirstOrDefault((NoFitPolygon z) => z.id == sitem.id);
-								if (nFP3 != null)
+								NoFitPolygon part = contextA.Polygons.FirstOrDefault((NoFitPolygon z) => z.id == sitem.id);
+								if (part != null)
 								{
-									num4 += Math.Abs(GeometryUtil.polygonArea(nFP3));
+									partsArea += Math.Abs(GeometryUtil.polygonArea(part));
 								}
 							}
 						}
 					}
-					double num5 = Math.Abs(Math.Round(100.0 * (num4 / num3), 2));
-					PointF point = drawContext.Transform(new PointF((float)array[0].X, (float)array[0].Y - 30f));
-					if (flag && isInfoShow)
+					double utilization = Math.Abs(Math.Round(100.0 * (partsArea / sheetArea), 2));
+					PointF point = drawContext.Transform(new PointF(array[0].X, array[0].Y - 30f));
+					if (sheetFound && isInfoShow)
 					{
-						drawContext.gr.DrawString("util: " + num5 + "%", Font, Brushes.Black, point);
+						drawContext.gr.DrawString("util: " + utilization + "%", Font, Brushes.Black, point);
 					}
 				}
 			}
@@ -337,7 +337,7 @@ namespace NestingApp
 		}
 		private void button_start_Click(object sender, EventArgs e)
 		{
-			b1_start1();
+			StartNesting();
 		}
 
 		internal void displayProgress(float progress)
@@ -345,7 +345,7 @@ namespace NestingApp
 			this.progressVal = progress;
 		}
 
-		private void b1_start1()
+		private void StartNesting()
 		{
 			contextA.ReorderSheets();
 			// Only one worker thread at a time: a second start while th is set returns after
@@ -366,7 +366,7 @@ namespace NestingApp
 				{
 					contextA.StartNest();
 					Background.displayProgress = new Action<float>(displayProgress);
-					int num = 0;
+					int iteration = 0;
 					do
 					{
 						Stopwatch stopwatch = new Stopwatch();
@@ -379,9 +379,9 @@ namespace NestingApp
 						// handle.
 						if (label1.IsHandleCreated)
 						{
-							label1.Invoke(new Action(delegate { label1.Text = num.ToString(); }));
+							label1.Invoke(new Action(delegate { label1.Text = iteration.ToString(); }));
 						}
-						num++;
+						iteration++;
 						stopwatch.Stop();
 						if (toolStripStatusLabel1.IsHandleCreated)
 						{
@@ -412,20 +412,20 @@ namespace NestingApp
 			{
 				listView1.BeginUpdate();
 				listView1.Items.Clear();
-				int num = 1;
-				foreach (SheetPlacement nest2 in nest.nests)
+				int row = 1;
+				foreach (SheetPlacement candidate in nest.nests)
 				{
-					contextA.AssignPlacement2(nest2);
+					contextA.AssignPlacement2(candidate);
 					listView1.Items.Add(new ListViewItem(new string[3]
 					{
-						num.ToString(),
+						row.ToString(),
 						contextA.PlacedPartsCount + "/" + contextA.Polygons.Count,
-						(!nest2.fitness.HasValue) ? "(null)" : nest2.fitness.Value.ToString("N5")
+						(!candidate.fitness.HasValue) ? "(null)" : candidate.fitness.Value.ToString("N5")
 					})
 					{
-						Tag = nest2
+						Tag = candidate
 					});
-					num++;
+					row++;
 				}
 				contextA.AssignPlacement2(nest.nests[0]);
 				textBox1.Text = contextA.Sheets.Count.ToString();
@@ -482,7 +482,7 @@ namespace NestingApp
 				button_apply.Enabled = false;
 				button_eraseall.Enabled = false;
 				button_eraseprevious.Enabled = false;
-				b1_start1();
+				StartNesting();
 				return;
 			}
 			UpdateNestsList();
