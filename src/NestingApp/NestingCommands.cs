@@ -23,13 +23,13 @@ namespace NestingApp
         [System.Reflection.Obfuscation(Exclude = false, Feature = "rename")]
         public void ShowForm()
         {
-            System.Windows.Forms.Form f = new DeepNestPort.Form1();
+            var f = new DeepNestPort.Form1();
             f.ShowDialog();
-            var eda = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
+            var ed = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument.Editor;
             // The count and outlines are read after the modal dialog closes, so they reflect
             // whatever the dialog left in its context.
-            eda.WriteMessage("\n count - " + ((DeepNestPort.Form1)f).context.Polygons.Count);
-            foreach (var p in ((DeepNestPort.Form1)f).context.Polygons)
+            ed.WriteMessage("\n count - " + f.context.Polygons.Count);
+            foreach (var p in f.context.Polygons)
             {
                 SvgPoint[] ss = p.Points;
 
@@ -130,7 +130,7 @@ namespace NestingApp
         }
         List<NoFitPolygon> polygons { get { return contextT.Polygons; } }
 
-        private void AddRec1()
+        private void AddRandomRectangles()
         {
             int num = 7;
             // A new Random per call is seeded from the clock, so calls in quick succession can
@@ -143,10 +143,10 @@ namespace NestingApp
 
                 // The position uses x from 100 to 2099 and y from 0 to 1999, while the rectangle
                 // is 10 to 69 wide and 5 to 64 high.
-                int wval = random.Next(2000) + 100;
-                int xval = +random.Next(2000);
-                int yval = random.Next(60) + 10;
-                int yval2 = random.Next(60) + 5;
+                int x = random.Next(2000) + 100;
+                int y = random.Next(2000);
+                int width = random.Next(60) + 10;
+                int height = random.Next(60) + 5;
 
                 NoFitPolygon poly = new NoFitPolygon();
 
@@ -160,12 +160,12 @@ namespace NestingApp
 
                 poly.source = src;
                 // Points is reset to an empty array so AddPoint starts from nothing.
-                poly.x = wval; poly.y = xval; poly.Points = new SvgPoint[0];
+                poly.x = x; poly.y = y; poly.Points = new SvgPoint[0];
 
                 poly.AddPoint(new SvgPoint(0, 0));
-                poly.AddPoint(new SvgPoint(yval, 0));
-                poly.AddPoint(new SvgPoint(yval, yval2));
-                poly.AddPoint(new SvgPoint(0, yval2));
+                poly.AddPoint(new SvgPoint(width, 0));
+                poly.AddPoint(new SvgPoint(width, height));
+                poly.AddPoint(new SvgPoint(0, height));
             }
 
 
@@ -175,7 +175,7 @@ namespace NestingApp
         public void AddR()
         {
 
-            AddRec1();
+            AddRandomRectangles();
         }
 
 
@@ -367,18 +367,17 @@ namespace NestingApp
             doc.SendStringToExecute("(command \"_.MENUUNLOAD\" \"GSNesting\") ", false, false, false);
 
 
-            string ggget;
+            string path;
             // Only the exact "pl-PL" value selects the second menu file; any other value loads the
             // first.
             if (MyPlugin.Config2.ilang == "pl-PL")
             {
-                ggget = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu2);
+                path = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu2);
             }
             else
             {
-                ggget = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu1);
+                path = Path.Combine(MyPlugin.Config2.appDataFolder, nameMenu1);
             }
-            string path = ggget;
             // The menu path is inside an AutoLISP string, so each backslash is doubled; the saved
             // CMDECHO value is restored in the same queued string, after MENULOAD has run.
             doc.SendStringToExecute(
