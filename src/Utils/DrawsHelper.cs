@@ -41,13 +41,11 @@ namespace Utils
             return true;
         }
         /// <summary>
-        /// Clears a layer, asking the user first unless msg is empty. The database variable here is
-        /// not used.
+        /// Clears a layer, asking the user first unless msg is empty.
         /// </summary>
         public static bool DeleteAllEntitiesOnLayer(string layerName, string msg, string title)
         {
             Document acDoc = GrxCAD.ApplicationServices.Application.DocumentManager.MdiActiveDocument;
-            Database acCurDb = acDoc.Database;
             Editor acDocEd = acDoc.Editor;
             return DeleteEntitiesOnLayer(acDoc, acDocEd, layerName, msg, title);
 
@@ -59,7 +57,7 @@ namespace Utils
         private static bool DeleteEntitiesOnLayer(Document doc, Editor ed,
                                         string layerName, string msg, string title)
         {
-            bool cnt = true;
+            bool confirmed = true;
             ObjectId layer = LayersHelper.getLayerIDbyName(layerName);
             if (layer != ObjectId.Null)
             {
@@ -103,12 +101,12 @@ namespace Utils
                         }
                         else
                         {
-                            cnt = false;
+                            confirmed = false;
                         }
                     }
                 }
             }
-            return cnt;
+            return confirmed;
         }
     }
 }

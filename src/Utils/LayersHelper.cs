@@ -63,9 +63,9 @@ namespace Utils
                 {
                     LayerTableRecord layerRecord = (LayerTableRecord)transaction.GetObject(objectId, OpenMode.ForRead);
 
-                    if (((SymbolTableRecord)layerRecord).Name == layerName)
+                    if (layerRecord.Name == layerName)
                     {
-                        result = ((DBObject)layerRecord).ObjectId;
+                        result = layerRecord.ObjectId;
                         break;
                     }
                 }
@@ -91,9 +91,9 @@ namespace Utils
         /// </summary>
         public static ObjectId createLayer(string layerName)
         {
-            ObjectId tt = FindLayerId(layerName);
-            if (tt != ObjectId.Null)
-                return tt;
+            ObjectId existingId = FindLayerId(layerName);
+            if (existingId != ObjectId.Null)
+                return existingId;
             Editor ed = Application.DocumentManager.MdiActiveDocument.Editor;
             try
             {
@@ -188,7 +188,7 @@ namespace Utils
 
                     if (acLyrTblRec.Name == layerName)
                     {
-                        result = ((DBObject)acLyrTblRec).ObjectId;
+                        result = acLyrTblRec.ObjectId;
                         break;
                     }
                 }
