@@ -37,16 +37,16 @@ namespace NestingApp
         /// Converts one drawing entity into closed outlines appended to s.Outers; returns false for
         /// an unsupported type, a failed cast or too few points.
         /// </summary>
-        private bool makeDetail(Document doc, Transaction acTrans, DBObject a1, ref RawDetail s)
+        private bool makeDetail(Document doc, Transaction acTrans, DBObject entity, ref RawDetail s)
         {
             var elements = new List<LineElement>();
             // The branch is chosen by DXF class name, and each branch still casts with "as" and
             // rejects a null result.
-            if (a1.Id.ObjectClass.DxfName == "LWPOLYLINE")
+            if (entity.Id.ObjectClass.DxfName == "LWPOLYLINE")
             {
                 var contour0 = new LocalContour();
 
-                Polyline pl = a1 as Polyline;
+                Polyline pl = entity as Polyline;
                 if (pl == null) return false;
                 int nV = pl.NumberOfVertices;
 
@@ -103,9 +103,9 @@ namespace NestingApp
                     elements.Add(new LineElement { Start = p, End = next });
                 }
             }
-            else if (a1.Id.ObjectClass.DxfName == "POLYLINE")
+            else if (entity.Id.ObjectClass.DxfName == "POLYLINE")
             {
-                Polyline2d pl = a1 as Polyline2d;
+                Polyline2d pl = entity as Polyline2d;
                 if (pl == null) return false;
 
                 var contour = new LocalContour();
@@ -150,9 +150,9 @@ namespace NestingApp
                     elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)pl.EndPoint.X, (float)pl.EndPoint.Y) });
                 }
             }
-            else if (a1.Id.ObjectClass.DxfName == "CIRCLE")
+            else if (entity.Id.ObjectClass.DxfName == "CIRCLE")
             {
-                Circle circle = a1 as Circle;
+                Circle circle = entity as Circle;
                 if (circle == null) return false;
 
                 var contour = new LocalContour();
@@ -176,9 +176,9 @@ namespace NestingApp
                     elements.Add(new LineElement { Start = p1, End = p2 });
                 }
             }
-            else if (a1.Id.ObjectClass.DxfName == "ELLIPSE")
+            else if (entity.Id.ObjectClass.DxfName == "ELLIPSE")
             {
-                Ellipse curve = a1 as Ellipse;
+                Ellipse curve = entity as Ellipse;
                 if (curve == null) return false;
 
                 // The parameter span in radians is converted to degrees and divided by numapprox
@@ -198,9 +198,9 @@ namespace NestingApp
                 }
                 elements.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
             }
-            else if (a1.Id.ObjectClass.DxfName == "SPLINE")
+            else if (entity.Id.ObjectClass.DxfName == "SPLINE")
             {
-                Spline curve = a1 as Spline;
+                Spline curve = entity as Spline;
                 if (curve == null) return false;
                 // The distance at EndParam minus the distance at StartParam is the spline's
                 // length, and it is used the same way as the polyline length above.
@@ -219,7 +219,7 @@ namespace NestingApp
             }
             else
             {
-                doc.Editor.WriteMessage(Properties.Resources.unsup_ent, a1.Id.ObjectClass.DxfName);
+                doc.Editor.WriteMessage(Properties.Resources.unsup_ent, entity.Id.ObjectClass.DxfName);
                 return false;
             }
 
@@ -246,14 +246,14 @@ namespace NestingApp
         {
             foreach (SelectedObject acSSObj in acSSet)
             {
-                var a1 = (DBObject)acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForRead);
+                var entity = (DBObject)acTrans.GetObject(acSSObj.ObjectId, OpenMode.ForRead);
 
                 // Handles the same types as makeDetail, plus LINE and ARC, because a single piece
                 // here may be an open fragment of a larger outline.
-                if (a1.Id.ObjectClass.DxfName == "LWPOLYLINE")
+                if (entity.Id.ObjectClass.DxfName == "LWPOLYLINE")
                 {
                     var contour0 = new LocalContour();
-                    Polyline pl = a1 as Polyline;
+                    Polyline pl = entity as Polyline;
                     if (pl == null) continue;
                     int nV = pl.NumberOfVertices;
                     if (pl.HasBulges)
@@ -297,11 +297,11 @@ namespace NestingApp
                         var next = contour0.Points[(j + 1) % contour0.Points.Count];
                         elems.Add(new LineElement { Start = p, End = next });
                     }
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "POLYLINE")
+                else if (entity.Id.ObjectClass.DxfName == "POLYLINE")
                 {
-                    Polyline2d pl = a1 as Polyline2d;
+                    Polyline2d pl = entity as Polyline2d;
                     if (pl == null) continue;
 
                     var contour = new LocalContour();
@@ -334,11 +334,11 @@ namespace NestingApp
                         }
                         elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)pl.EndPoint.X, (float)pl.EndPoint.Y) });
                     }
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "CIRCLE")
+                else if (entity.Id.ObjectClass.DxfName == "CIRCLE")
                 {
-                    Circle circle = a1 as Circle;
+                    Circle circle = entity as Circle;
                     if (circle == null) continue;
 
                     var contour = new LocalContour();
@@ -357,24 +357,24 @@ namespace NestingApp
                         elems.Add(new LineElement { Start = p1, End = p2 });
                     }
 
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "LINE")
+                else if (entity.Id.ObjectClass.DxfName == "LINE")
                 {
                     // A line gives one edge; its ends are matched to the neighbouring pieces when
                     // the loops are joined.
-                    var a13 = a1 as Line;
+                    var line = entity as Line;
 
                     elems.Add(new LineElement
                     {
-                        Start = new System.Drawing.PointF((float)a13.StartPoint.X, (float)a13.StartPoint.Y),
-                        End = new System.Drawing.PointF((float)a13.EndPoint.X, (float)a13.EndPoint.Y)
+                        Start = new System.Drawing.PointF((float)line.StartPoint.X, (float)line.StartPoint.Y),
+                        End = new System.Drawing.PointF((float)line.EndPoint.X, (float)line.EndPoint.Y)
                     });
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "ARC")
+                else if (entity.Id.ObjectClass.DxfName == "ARC")
                 {
-                    Arc curve = a1 as Arc;
+                    Arc curve = entity as Arc;
                     if (curve == null) continue;
 
                     // The segment count is worked out from the arc's sweep angle in the same way
@@ -393,11 +393,11 @@ namespace NestingApp
                     }
                     elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
 
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "ELLIPSE")
+                else if (entity.Id.ObjectClass.DxfName == "ELLIPSE")
                 {
-                    Ellipse curve = a1 as Ellipse;
+                    Ellipse curve = entity as Ellipse;
                     if (curve == null) continue;
 
                     int segmentCount = (int)Math.Round(Math.Abs((curve.EndParam - curve.StartParam) * 180 / (SvgNest.Config.numapprox * Math.PI)));
@@ -412,11 +412,11 @@ namespace NestingApp
                     }
                     elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
 
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
-                else if (a1.Id.ObjectClass.DxfName == "SPLINE")
+                else if (entity.Id.ObjectClass.DxfName == "SPLINE")
                 {
-                    Spline curve = a1 as Spline;
+                    Spline curve = entity as Spline;
                     if (curve == null) return false;
                     var minLen = curve.GetDistanceAtParameter(curve.StartParam);
                     int segmentCount = Math.Min((int)Math.Round((curve.GetDistanceAtParameter(curve.EndParam) - minLen) / SvgNest.Config.approxlen), SvgNest.Config.approxmaxseg);
@@ -431,11 +431,11 @@ namespace NestingApp
                     }
                     elems.Add(new LineElement { Start = previous, End = new System.Drawing.PointF((float)curve.EndPoint.X, (float)curve.EndPoint.Y) });
 
-                    oids.Add(a1.ObjectId);
+                    oids.Add(entity.ObjectId);
                 }
                 else
                 {
-                    doc.Editor.WriteMessage(Properties.Resources.unsup_ent, a1.Id.ObjectClass.DxfName);
+                    doc.Editor.WriteMessage(Properties.Resources.unsup_ent, entity.Id.ObjectClass.DxfName);
                     continue;
                 }
             }
@@ -512,7 +512,7 @@ namespace NestingApp
         private bool FindExistsSheetId(SelectionSet acSSet, List<SheetItem> sh_items)
         {
             foreach (SelectedObject acSSObj in acSSet)
-                foreach (var sh_item in context.sh_items)
+                foreach (var sh_item in sh_items)
                     foreach (ObjectId id in sh_item.objectIds)
                         if (id == acSSObj.ObjectId) return true;
             return false;
